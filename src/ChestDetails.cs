@@ -108,11 +108,11 @@ public class ChestDetails : MonoBehaviour
 
                     // The server buy runs asynchronously; the local count and currency below
                     // change at once, even if that request fails.
-                    ServerRequest.BuyChest(chestID).Success((resp) => {
+                    ServerRequest.BuyChest(chestID).Success((string resp) => {
                         UpdateDatabase(chestID);
                     }).Start(this);
 
-                    (FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(currency == 0 ? price : 0, currency == 1 ? price : 0);
+                    (FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(currency, price);
 
                     // Adds one chest locally right away so the button reflects the buy before the
                     // server replies.

@@ -166,7 +166,7 @@ public class ExtensionsMenu : MonoBehaviour
 
 						// The server call is asynchronous. Ownership, currency and equip are
 						// applied locally at once without waiting for it.
-						ServerRequest.BuyExtension(weapon.name + "_" + obj.name).Success(delegate {
+						ServerRequest.BuyExtension(weapon.name + "_" + obj.name).Success(delegate () {
 							UpdateDatabase(obj.name);
 						}).Start(this);
 

@@ -333,7 +333,7 @@ public class ExtraShopManager : MonoBehaviour
 				if (buy)
 				{
 					AnalyticsManager.Track("Buy Accessory", new Dictionary<string, object> { { "accessory", ItemName() } });
-					ServerRequest.BuyAccessory(ItemName()).Success(delegate { UpdateDatabase(ItemName()); }).Start(this);
+					ServerRequest.BuyAccessory(ItemName()).Success(delegate () { UpdateDatabase(ItemName()); }).Start(this);
 					(FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(accessory.currency, accessory.price);
 					// Ownership is set locally right away. UpdateDatabase clears it once the
 					// server confirms, then the inventory is reloaded.
@@ -364,7 +364,7 @@ public class ExtraShopManager : MonoBehaviour
 				{
 					AnalyticsManager.Track("Buy Skin", new Dictionary<string, object> { {"skin", ItemName()} });
 					// Dots in skin names are sent to the server as dashes.
-					ServerRequest.BuySkin(ItemName().Replace(".", "-")).Success(delegate { UpdateDatabase(ItemName()); }).Start(this);
+					ServerRequest.BuySkin(ItemName().Replace(".", "-")).Success(delegate () { UpdateDatabase(ItemName()); }).Start(this);
 					(FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(skin.currency, skin.price);
 					PlayerPrefs.SetInt("ACCOUNT_" + ItemName(), 1);
 					UpdateUI();

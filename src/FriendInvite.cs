@@ -1,4 +1,3 @@
-using BestHTTP.SocketIO;
 using SimpleJSON;
 using System.Collections.Generic;
 using UnityEngine;

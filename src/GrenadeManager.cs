@@ -57,7 +57,7 @@ public class GrenadeManager : MonoBehaviour
 
 				if (obj)
 				{
-					ServerRequest.BuyGrenade().Success(delegate {
+					ServerRequest.BuyGrenade().Success(delegate () {
 						// This runs after the local increment below, so it records the count after
 						// the purchase.
 						AnalyticsManager.Track("Buy Grenade", new Dictionary<string, object> { { "count", PlayerPrefs.GetInt("GRENADE_COUNT") } });

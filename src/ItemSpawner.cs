@@ -71,7 +71,7 @@ public class ItemSpawner : MonoBehaviour
                         // with healAmount over its connection, so the heal happens once.
                         if (player.isLocalPlayer)
                         {
-                            NetClient connection = player.netIdentity.connection;
+                            rmnp.Connection connection = player.netIdentity.connection;
                             connection.SendReliable(NetUtil.QuickWrite(delegate (BinaryWriter w)
                             {
                                  w.Write((byte)6);

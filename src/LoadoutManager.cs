@@ -379,7 +379,7 @@ public class LoadoutManager : MonoBehaviour {
 						// sync finishes.
 						canUpdate = false;
                         // Update server
-                        ServerRequest.BuyWeapon(ItemName()).Success(resp => {
+                        ServerRequest.BuyWeapon(ItemName()).Success((string resp) => {
                             // Update local
                             UpdateDatabase(ItemName());
                         }).Start(this);

@@ -49,22 +49,22 @@ public class Login : MonoBehaviour {
             var json = SimpleJSON.JSON.Parse(resp);
 
             //sort of differnent settings
-            foreach (var item in json["trophies"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["trophies"].AsObject) {
                 PlayerPrefs.SetInt("TRHOPY_CHANGES" + item.Key, item.Value);
             }
-            foreach (var item in json["bonus"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["bonus"].AsObject) {
                 PlayerPrefs.SetInt("BONUS_VALUE" + item.Key, item.Value);
             }
-            foreach (var item in json["level_reward"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["level_reward"].AsObject) {
                 PlayerPrefs.SetFloat("LEVEL_REWARD" + item.Key, item.Value.AsFloat);
             }
-            foreach (var item in json["healing"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["healing"].AsObject) {
                 PlayerPrefs.SetFloat("HEAL_" + item.Key.ToUpper(), item.Value.AsFloat);
             }
-            foreach (var item in json["referral"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["referral"].AsObject) {
                 MenuUtil.AddReferralReward(int.Parse(item.Key), item.Value.ToString());
             }
-            foreach (var item in json["social_media"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["social_media"].AsObject) {
                 if (PlayerPrefs.GetInt("SOCIAL_MEDIA_" + item.Key.ToUpper(), 0) == 0) {
                     PlayerPrefs.SetInt("LOCAL_SOCIAL_MEDIA_" + item.Key.ToUpper(), item.Value.AsInt);
                 }
@@ -78,11 +78,11 @@ public class Login : MonoBehaviour {
             PlayerPrefs.SetInt("INVITED_BONUS", json["invited_bonus"].AsInt);
             PlayerPrefs.SetString("SURVEY_LINK", json["survey_link"].ToString().Replace("\"", string.Empty));
 
-            foreach (var item in json["iap"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["iap"].AsObject) {
                 PlayerPrefs.SetInt("IAP_VALUE_" + item.Key, item.Value.AsInt);
             }
 
-            foreach (var item in json["silver"].AsObject) {
+            foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["silver"].AsObject) {
                 PlayerPrefs.SetInt("SILVER_VALUE_" + item.Key, item.Value.AsInt);
             }
             

@@ -126,7 +126,7 @@ public class MainMenu : MonoBehaviour {
         ServerRequest.GetYouTubeSpace().Success(delegate(string resp) {
             var response = JSON.Parse(resp);
 
-            foreach (var keyValuePair in response.AsObject) {
+            foreach (KeyValuePair<string, JSONNode> keyValuePair in response.AsObject) {
                 if (PlayerPrefs.GetInt("YOUTUBE_SPACE_" + (string) keyValuePair.Value) == 0) {
                     newCommunity.SetActive(true);
                     newYouTube.SetActive(true);
@@ -258,7 +258,7 @@ public class MainMenu : MonoBehaviour {
     /// label but never hides an indicator that is already shown.
     /// </summary>
     void PlayerCount(List<Api.GameServer> servers, Api.ServerError error) {
-        if (error == Api.ServerError.None) {
+        if (error == Api.ServerError.NONE) {
             var totalPlayers = 0;
 
             foreach (var s in servers) {
@@ -275,7 +275,7 @@ public class MainMenu : MonoBehaviour {
     }
 
     void PlayerTeamStrikeCount(List<Api.GameServer> servers, Api.ServerError error) {
-        if (error == Api.ServerError.None) {
+        if (error == Api.ServerError.NONE) {
             var totalPlayers = 0;
 
             foreach (var s in servers) {
@@ -426,7 +426,7 @@ public class MainMenu : MonoBehaviour {
     }
 
     private void UpdateMatches(List<Api.GameServer> servers, Api.ServerError error) {
-        if (error != Api.ServerError.None) {
+        if (error != Api.ServerError.NONE) {
             Debug.LogWarning(error);
             errorHandler.Show((byte) error, error.ToString());
             loading.SetActive(false);

@@ -107,27 +107,27 @@ public class MenuUtil {
             PlayerPrefs.SetInt("GRENADE_COUNT", response["grenades"].AsInt);
 
             // Weapons
-            foreach (var weapon in response["weapons"].AsObject) {
+            foreach (KeyValuePair<string, JSONNode> weapon in response["weapons"].AsObject) {
                 PlayerPrefs.SetInt("ACCOUNT_" + weapon.Key, weapon.Value);
             }
 
             // Extensions
-            foreach (var extension in response["extensions"].AsObject) {
+            foreach (KeyValuePair<string, JSONNode> extension in response["extensions"].AsObject) {
                 PlayerPrefs.SetInt("ACCOUNT_" + extension.Key, extension.Value);
             }
 
             // Skins
-            foreach (var skin in response["skins"].AsObject) {
+            foreach (KeyValuePair<string, JSONNode> skin in response["skins"].AsObject) {
                 PlayerPrefs.SetInt("ACCOUNT_" + skin.Key, skin.Value);
             }
 
             // Chests
-            foreach (var chest in response["chests"].AsObject) {
+            foreach (KeyValuePair<string, JSONNode> chest in response["chests"].AsObject) {
                 PlayerPrefs.SetInt("ACCOUNT_" + chest.Key, chest.Value);
             }
 
             // Accessories
-            foreach (var acc in response["accessories"].AsObject) {
+            foreach (KeyValuePair<string, JSONNode> acc in response["accessories"].AsObject) {
                 PlayerPrefs.SetInt("ACCOUNT_" + acc.Key, acc.Value);
             }
 

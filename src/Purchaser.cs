@@ -189,7 +189,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
                                                             .Replace("}\"}", "}}")
                                                             .Replace("}\",", "},");
 
-        ServerRequest.VerifyIAP(cleanReceipt).Success((resp) =>
+        ServerRequest.VerifyIAP(cleanReceipt).Success((string resp) =>
         {
 
             if (resp.Equals("success"))

@@ -48,7 +48,7 @@ public static class StatsManager
         return statsMap[typeof(T)].ContainsKey(name);
     }
 
-    public static T GetStats<T>(string name) where T : class
+    public static T GetStats<T>(this string name) where T : class
     {
         if (!HasStats<T>(name))
         {

@@ -61,14 +61,11 @@ namespace UnityEngine
 
         internal override Bounds WorldBounds()
         {
-            // The box of the eight transformed corners, so rotation and scale are included.
-            var b = new Bounds(transform.TransformPoint(m_Center), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-            {
-                var corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                b.Encapsulate(transform.TransformPoint(m_Center + Vector3.Scale(corner, m_Size)));
-            }
-            return b;
+            // The box around the turned and scaled box.
+            Quaternion r = transform.rotation;
+            Vector3 half = Vector3.Scale(m_Size, transform.lossyScale) * 0.5f;
+            Vector3 extents = Physics.Abs(r * new Vector3(half.x, 0f, 0f)) + Physics.Abs(r * new Vector3(0f, half.y, 0f)) + Physics.Abs(r * new Vector3(0f, 0f, half.z));
+            return new Bounds(transform.TransformPoint(m_Center), extents * 2f);
         }
     }
 
@@ -421,7 +418,7 @@ namespace UnityEngine
                     {
                         foreach (Collider o in others)
                         {
-                            if (ignored.Contains(Key(c, o)) || !Penetration(Shift(boundsOf[c], offset), boundsOf[o], out Vector3 push))
+                            if (!Penetration(Shift(boundsOf[c], offset), boundsOf[o], out Vector3 push) || ignored.Contains(Key(c, o)))
                                 continue;
                             offset += push;
                             pushed = true;
@@ -443,21 +440,22 @@ namespace UnityEngine
         private static void RaiseMessages(List<Collider> colliders, Dictionary<Collider, Rigidbody> bodyOf, Dictionary<Collider, Bounds> boundsOf)
         {
             var now = new Dictionary<(int, int), Contact>();
-            for (int i = 0; i < colliders.Count; i++)
+            // Only pairs with a body on at least one side; level against level never meets.
+            foreach (Collider x in colliders.Where(c => bodyOf[c] != null).ToList())
             {
-                for (int j = i + 1; j < colliders.Count; j++)
+                Rigidbody rx = bodyOf[x];
+                foreach (Collider y in colliders)
                 {
-                    Collider a = colliders[i], b = colliders[j];
-                    if (a.GetInstanceID() > b.GetInstanceID())
-                        (a, b) = (b, a);
-                    Rigidbody ra = bodyOf[a], rb = bodyOf[b];
-                    // Level against level and parts of one body never meet.
-                    if (ra == rb || ignored.Contains(Key(a, b)))
+                    Rigidbody ry = bodyOf[y];
+                    // Parts of one body never meet; a pair of two bodies is taken once.
+                    if (rx == ry || ry != null && x.GetInstanceID() > y.GetInstanceID())
                         continue;
-                    bool trigger = a.isTrigger || b.isTrigger;
-                    if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic))
+                    bool trigger = x.isTrigger || y.isTrigger;
+                    if (!trigger && rx.isKinematic && (ry == null || ry.isKinematic))
                         continue;
-                    if (Touching(boundsOf[a], boundsOf[b], trigger ? 0f : ContactOffset, out Vector3 point, out Vector3 normal))
+                    Collider a = x.GetInstanceID() < y.GetInstanceID() ? x : y, b = a == x ? y : x;
+                    if (Touching(boundsOf[a], boundsOf[b], trigger ? 0f : ContactOffset, out Vector3 point, out Vector3 normal)
+                        && !ignored.Contains(Key(a, b)))
                         now[Key(a, b)] = new Contact { a = a, b = b, trigger = trigger, point = point, normal = normal };
                 }
             }
@@ -468,8 +466,7 @@ namespace UnityEngine
             // A pair ends with an exit message only when both colliders are still there and apart.
             var live = new HashSet<Collider>(colliders, ReferenceEqualityComparer.Instance);
             foreach (var pair in before)
-                if (!now.ContainsKey(pair.Key) && live.Contains(pair.Value.a) && live.Contains(pair.Value.b)
-                    && pair.Value.a && pair.Value.b && pair.Value.a.enabled && pair.Value.b.enabled)
+                if (!now.ContainsKey(pair.Key) && live.Contains(pair.Value.a) && live.Contains(pair.Value.b) && pair.Value.a && pair.Value.b)
                     Send(pair.Value, "Exit");
         }
 
@@ -554,19 +551,11 @@ namespace UnityEngine
         private static bool Penetration(Bounds a, Bounds b, out Vector3 push)
         {
             push = Vector3.zero;
-            int axis = -1;
-            float least = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                float overlap = Mathf.Min(Axis(a.max, i), Axis(b.max, i)) - Mathf.Max(Axis(a.min, i), Axis(b.min, i));
-                if (overlap <= 1e-5f)
-                    return false;
-                if (overlap < least)
-                {
-                    least = overlap;
-                    axis = i;
-                }
-            }
+            Vector3 overlap = Vector3.Min(a.max, b.max) - Vector3.Max(a.min, b.min);
+            float least = MinAxis(overlap);
+            if (least <= 1e-5f)
+                return false;
+            int axis = overlap.x == least ? 0 : overlap.y == least ? 1 : 2;
             push = Unit(axis) * (Axis(a.center, axis) >= Axis(b.center, axis) ? least : -least);
             return true;
         }
@@ -575,23 +564,11 @@ namespace UnityEngine
         private static bool Touching(Bounds a, Bounds b, float margin, out Vector3 point, out Vector3 normal)
         {
             point = normal = Vector3.zero;
-            int axis = 0;
-            float least = float.PositiveInfinity;
-            var mid = new float[3];
-            for (int i = 0; i < 3; i++)
-            {
-                float lo = Mathf.Max(Axis(a.min, i), Axis(b.min, i)), hi = Mathf.Min(Axis(a.max, i), Axis(b.max, i));
-                float overlap = hi - lo;
-                if (margin > 0f ? overlap <= -margin : overlap <= 0f)
-                    return false;
-                mid[i] = (lo + hi) * 0.5f;
-                if (overlap < least)
-                {
-                    least = overlap;
-                    axis = i;
-                }
-            }
-            point = new Vector3(mid[0], mid[1], mid[2]);
+            Vector3 lo = Vector3.Max(a.min, b.min), hi = Vector3.Min(a.max, b.max), overlap = hi - lo;
+            if (MinAxis(overlap) <= (margin > 0f ? -margin : 0f))
+                return false;
+            int axis = overlap.x <= overlap.y && overlap.x <= overlap.z ? 0 : overlap.y <= overlap.z ? 1 : 2;
+            point = (lo + hi) * 0.5f;
             normal = Unit(axis) * (Axis(a.center, axis) >= Axis(b.center, axis) ? 1f : -1f);
             return true;
         }
@@ -605,6 +582,8 @@ namespace UnityEngine
             int x = a.GetInstanceID(), y = b.GetInstanceID();
             return x < y ? (x, y) : (y, x);
         }
+
+        internal static Vector3 Abs(Vector3 v) { return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z)); }
 
         internal static float Axis(Vector3 v, int i) { return i == 0 ? v.x : i == 1 ? v.y : v.z; }
 
