@@ -28,7 +28,7 @@ namespace rmnp
         /// </summary>
         static void Update()
         {
-            while (isRunning)
+            while (isRunning && thread == Thread.CurrentThread)
             {
                 Action action = null;
                 lock (mutex)
