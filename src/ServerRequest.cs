@@ -4,7 +4,7 @@ public class ServerRequest {
 
     private const int API_VERSION = 3;
 
-    public static readonly WebRequest.RequestFactory factory = WebRequest.RequestFactory.Create("https://gameserver.example/api").Version(API_VERSION).Callback((request) => {
+    public static readonly WebRequest.RequestFactory factory = WebRequest.RequestFactory.Create(System.Environment.GetEnvironmentVariable("GAME_API_URL") ?? "https://gameserver.example/api").Version(API_VERSION).Callback((request) => {
         request.Header("X-User-Id", MenuUtil.UID());
     });
 
