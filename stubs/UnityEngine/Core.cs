@@ -74,7 +74,7 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go))
                     found.Add(go);
                 foreach (Component c in go.components)
-                    if (c && type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled))
+                    if (c && type.IsInstanceOfType(c))
                         found.Add(c);
             }
             return found.ToArray();
@@ -117,6 +117,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
+            building = Engine.buildingScene;
             scene = SceneManager.GetActiveScene();
             Engine.gameObjects.Add(this);
             Type transformType = components.Contains(typeof(RectTransform)) ? typeof(RectTransform) : typeof(Transform);
