@@ -392,7 +392,8 @@ namespace Backend
                     }
                     a.Items["c0"] = a.Count("c0") + 1;
                     a.MissionValue = 0;
-                    a.MissionTimestamp = now + 24 * 60 * 60;
+                    // The next mission opens at the next midnight (UTC).
+                    a.MissionTimestamp = now - now % (24 * 60 * 60) + 24 * 60 * 60;
                     return Done(a);
                 case "game/chest/*":
                     return OpenChest(a, arg.EndsWith("/open") ? arg.Substring(0, arg.Length - 5) : arg);

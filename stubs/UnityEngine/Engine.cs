@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -64,25 +63,6 @@ namespace UnityEngine
         {
             for (int i = 0; i < frames; i++)
                 Step(frameTime);
-        }
-
-        /// <summary>Runs frames in real time at Application.targetFrameRate for the given seconds.</summary>
-        public static void RunRealtime(float seconds)
-        {
-            var clock = Stopwatch.StartNew();
-            double last = 0;
-            while (clock.Elapsed.TotalSeconds < seconds)
-            {
-                double frame = 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30);
-                double now = clock.Elapsed.TotalSeconds;
-                if (now - last < frame)
-                {
-                    Thread.Sleep(Math.Max(1, (int)((frame - (now - last)) * 1000)));
-                    continue;
-                }
-                Step((float)Math.Min(now - last, 0.1));
-                last = now;
-            }
         }
 
         /// <summary>One frame: FixedUpdate and physics steps, Start, Update, Invoke, coroutines, LateUpdate, end of frame.</summary>

@@ -71,3 +71,74 @@ public static class Frames
         }
     }
 }
+
+/// <summary>
+/// A game as the host joins it: the backend in-process (one for the run, ServerRequest reads its address
+/// once), a fresh engine, a new signed-in user, the host's scenes.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    private static Backend.BackendServer backend;
+
+    protected readonly string user = "test-" + Guid.NewGuid().ToString("N");
+
+    protected static Backend.BackendServer Backend
+    {
+        get
+        {
+            if (backend == null)
+            {
+                backend = new Backend.BackendServer();
+                Environment.SetEnvironmentVariable("GAME_API_URL", backend.ApiUrl);
+            }
+            return backend;
+        }
+    }
+
+    protected Backend.Account Account
+    {
+        get { return Backend.GetAccount(user); }
+    }
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        TheNextFlow.UnityPlugins.MobileNativePopups.Pending.Clear();
+        Environment.SetEnvironmentVariable("GAME_USER_ID", user);
+        Environment.SetEnvironmentVariable("GAME_USER_NAME", "Tester");
+        Host.Scenes.Register();
+    }
+
+    public virtual void Dispose()
+    {
+        Engine.Reset();
+    }
+
+    /// <summary>Runs the splash until the Menu scene is up and its header has the account's values.</summary>
+    protected void StartToMenu()
+    {
+        StartGame();
+        Frames.RunUntil(() => ActiveScene == "Menu");
+        Engine.Step(1f / 30f);
+        Frames.RunUntil(() => Text("Canvas/Header/Level/userLevel") == Account.Level.ToString());
+    }
+
+    protected void StartGame()
+    {
+        Backend.GetAccount(user);
+        // A fresh process: the settings the splash adds to again.
+        MenuUtil._referralRewards.Clear();
+        MenuUtil._weaponUnlocks.Clear();
+        Engine.Start(typeof(Login).Assembly, "Login");
+    }
+
+    protected static string ActiveScene
+    {
+        get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
+    }
+
+    protected static string Text(string path)
+    {
+        return Host.Commands.Find(path).GetComponent<UnityEngine.UI.Text>().text;
+    }
+}
