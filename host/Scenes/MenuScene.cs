@@ -114,7 +114,7 @@ namespace Host
 
             Button volume = Ui.Button("ChangeVolume", header, menu.ChangeVolume);
             menu.volumeIcon = volume.GetComponent<Image>();
-            menu.volumeIcons = new Sprite[2];
+            menu.volumeIcons = new[] { Icon("volume off"), Icon("volume on") };
         }
 
         /// <summary>Quick match (Team Strike, locked below level 3) and the open-server indicators.</summary>
@@ -277,6 +277,14 @@ namespace Host
             skins.shop = canvas.GetComponentInChildren<ExtraShopManager>(true);
             skins.bExtraShop = Ui.FindDeep(canvas, "bExtraShop")?.GetComponent<Button>();
             skins.bSkins = Ui.FindDeep(canvas, "bSkins")?.GetComponent<Button>();
+        }
+
+        /// <summary>A named stand-in for missing art, so that the sprite a script swaps in can be told apart.</summary>
+        private static Sprite Icon(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+            sprite.name = name;
+            return sprite;
         }
 
         /// <summary>The ids of the skins of one kind ("human", "zombie") in the content file.</summary>

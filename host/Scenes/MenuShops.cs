@@ -18,7 +18,7 @@ namespace Host
     /// Canvas/Extensions                ExtensionsMenu, List/&lt;extension id&gt; (tap buys or equips, Details)
     /// Canvas/Extra Shop                Swipe, Tabs/bAccessories, bSkins, bZombieSkins
     /// Canvas/Extra Shop Manager        ExtraShopManager (always on)
-    /// Canvas/Chest Shop                ChestShopManager, Swipe
+    /// Canvas/Main/Chest Shop           ChestShopManager, Swipe (under Main, which the chest opening hides)
     /// Canvas/IAP                       Purchaser (the gold store)
     /// Canvas/Friend Invite             FriendInvite
     /// Canvas/YouTube Space             YouTubeSpace
@@ -230,6 +230,8 @@ namespace Host
             loadout.weaponTest = test;
 
             loadout.extensionsMenu = BuildExtensions(c, showcase.transform, extensions);
+            // Back from the extensions shows the equipped ones on the showcase weapon.
+            loadout.extensionsMenu.transform.Find("Back").GetComponent<Button>().onClick.AddListener(loadout.UpdateUI);
             BuildGrenades(c, panel);
         }
 
@@ -389,6 +391,8 @@ namespace Host
         {
             GameObject world = Ui.Node("Chest Shop Items", null, false);
             Page page = NewPage(c, "Chest Shop", world);
+            // Hidden with Main while a chest opens; shown again, it counts the chests left.
+            page.panel.transform.SetParent(c.canvas.Find("Main"), false);
             Transform panel = page.panel.transform;
             ChestShopManager shop = page.panel.AddComponent<ChestShopManager>();
             c.swipeChests = Ui.Add<Swipe>("Swipe", panel);

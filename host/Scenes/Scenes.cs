@@ -12,6 +12,12 @@ namespace Host
         {
             Engine.RegisterScene("Login", LoginScene.Build);
             Engine.RegisterScene("Menu", MenuScene.Build);
+            // The five maps of MapManager, in id order, loaded by their names (Api.HandleJoin).
+            for (byte id = 0; id < MapManager.GetCount(); id++)
+            {
+                string map = MapManager.GetName(id);
+                Engine.RegisterScene(map, MapScene.For(map));
+            }
         }
     }
 }

@@ -58,8 +58,14 @@ namespace Backend
 
         public int HttpPort { get; private set; }
 
-        /// <summary>The game server's UDP port that lobbies point at (BACKEND_UDP_PORT, default 8781).</summary>
+        /// <summary>
+        /// The game server's bound UDP port that lobbies point at: BACKEND_UDP_PORT, else 8781, or a free port when
+        /// the HTTP port is picked too (httpPort 0).
+        /// </summary>
         public int UdpPort { get; set; }
+
+        /// <summary>The UDP game server, started and stopped with this server.</summary>
+        public readonly GameServer GameServer;
 
         public string ApiUrl
         {
@@ -73,7 +79,8 @@ namespace Backend
             Controlling = Load("controlling.json");
             videos = Load("youtube.json")["videos"].AsObject();
             string udp = Environment.GetEnvironmentVariable("BACKEND_UDP_PORT");
-            UdpPort = string.IsNullOrEmpty(udp) ? 8781 : int.Parse(udp);
+            GameServer = new GameServer(this, !string.IsNullOrEmpty(udp) ? int.Parse(udp) : httpPort == 0 ? 0 : 8781);
+            UdpPort = GameServer.Port;
             HttpPort = httpPort != 0 ? httpPort : FreePort();
             listener.Prefixes.Add("http://127.0.0.1:" + HttpPort + "/");
             listener.Start();
@@ -106,6 +113,7 @@ namespace Backend
         {
             listener.Close();
             thread.Join();
+            GameServer.Dispose();
         }
 
         private static JsonObject Load(string file)

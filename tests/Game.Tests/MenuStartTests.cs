@@ -11,8 +11,8 @@ public class MenuStartTests : GameTest
     {
         StartToMenu();
 
-        Assert.Equal("Tester", Account.Name);
-        Assert.Equal("Tester", Text("Canvas/Header/userName"));
+        Assert.Equal(userName, Account.Name);
+        Assert.Equal(userName, Text("Canvas/Header/userName"));
         Assert.NotEqual("button.ok", I18n.Get("button.ok"));
         Assert.Equal((int)Backend.Controlling["exp_ratio"], PlayerPrefs.GetInt("EXP_RATIO"));
         Assert.Equal((int)Backend.Content["weapons"]["w0"]["price"], "w0".GetStats<WeaponStats>().price);

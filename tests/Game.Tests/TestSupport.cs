@@ -81,6 +81,7 @@ public abstract class GameTest : IDisposable
     private static Backend.BackendServer backend;
 
     protected readonly string user = "test-" + Guid.NewGuid().ToString("N");
+    protected readonly string userName = "Tester " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
     protected static Backend.BackendServer Backend
     {
@@ -105,7 +106,7 @@ public abstract class GameTest : IDisposable
         Engine.Reset();
         TheNextFlow.UnityPlugins.MobileNativePopups.Pending.Clear();
         Environment.SetEnvironmentVariable("GAME_USER_ID", user);
-        Environment.SetEnvironmentVariable("GAME_USER_NAME", "Tester");
+        Environment.SetEnvironmentVariable("GAME_USER_NAME", userName);
         Host.Scenes.Register();
     }
 
@@ -120,7 +121,7 @@ public abstract class GameTest : IDisposable
         StartGame();
         Frames.RunUntil(() => ActiveScene == "Menu");
         Engine.Step(1f / 30f);
-        Frames.RunUntil(() => Text("Canvas/Header/Level/userLevel") == Account.Level.ToString());
+        Frames.RunUntil(() => !Host.Commands.Find("Canvas/Header/currencyLoading").activeSelf);
     }
 
     protected void StartGame()
@@ -129,6 +130,7 @@ public abstract class GameTest : IDisposable
         // A fresh process: the settings the splash adds to again.
         MenuUtil._referralRewards.Clear();
         MenuUtil._weaponUnlocks.Clear();
+        typeof(Purchaser).GetField("m_StoreController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         Engine.Start(typeof(Login).Assembly, "Login");
     }
 
