@@ -27,6 +27,7 @@ namespace Host
     ///     KillScreen, SpectatorScreen (Previous, Next), RoundEndScreen (Leave, RewardButton, AdLoading/Cancel)
     ///     RoundAboutEnd, Tutorial (IngameTutorialManager, one scene per stage), LoadingScreen (Leave)
     ///     ErrorDialog                       NetworkManager.errorDialog, Message, Leave
+    ///   Podium/Place1..3                    RoundEndScreen.bestPlayers (names with their medal images)
     /// Prefabs (inactive)                    KillfeedItem, ScoreboardItemLeft/Right, pickup models, Player
     /// </code>
     /// </summary>
@@ -374,12 +375,14 @@ namespace Host
             screen.header = Ui.Text("Header", t);
             screen.subtitle = Ui.Text("Subtitle", t);
 
-            // The top three, each with its medal image that Show enables.
-            Transform players = Ui.Object("Players", t).transform;
+            // The top three stand on the podium that the round-end camera looks at: Show looks up each
+            // name's medal image while the screen is still inactive, so the podium stays active in the scene.
+            GameObject podium = Ui.Object("Podium", camera.transform.parent);
+            podium.transform.position = camera.transform.position + camera.transform.forward * 10f;
             screen.bestPlayers = new Text[3];
             for (int i = 0; i < 3; i++)
             {
-                screen.bestPlayers[i] = Ui.Text("Best" + (i + 1), players);
+                screen.bestPlayers[i] = Ui.Text("Place" + (i + 1), podium.transform);
                 Ui.Image("Medal", screen.bestPlayers[i].transform).enabled = false;
             }
 

@@ -48,8 +48,8 @@ namespace Host
         private static readonly int LocalWeapon = LayerMask.NameToLayer("LocalWeapon");
         private static readonly int Ground = LayerMask.NameToLayer("Ground");
 
-        /// <summary>What hides a player or stops a grenade: the level (Default and Ground).</summary>
-        private static readonly int Walls = 1 << 0 | 1 << Ground;
+        /// <summary>What hides a player or stops a grenade: the level's walls (Ground).</summary>
+        private static readonly int Walls = 1 << Ground;
 
         public static GameObject Build(Transform holder)
         {

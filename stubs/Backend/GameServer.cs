@@ -169,7 +169,7 @@ namespace Backend
             Destroy();
         }
 
-        private static double Now
+        private static double Clock
         {
             get { return Environment.TickCount64 / 1000.0; }
         }
@@ -281,7 +281,7 @@ namespace Backend
             Match match;
             if (!matches.TryGetValue(lobbyId, out match))
             {
-                match = new Match(lobby, Now);
+                match = new Match(lobby, Clock);
                 matches.Add(lobbyId, match);
             }
             Account account = backend.GetAccount(user);
@@ -406,7 +406,7 @@ namespace Backend
                     byte target = r.ReadByte();
                     bool headshot = r.ReadBoolean();
                     float distance = r.ReadSingle();
-                    byte[] point = r.ReadBytes(24);
+                    byte[] pointAndNormal = r.ReadBytes(24);
                     byte[] from = r.ReadBytes(12);
                     byte weapon = player.Loadout[Math.Min(player.Weapon, (byte)2)];
                     var stats = WeaponStats(weapon);
@@ -415,7 +415,7 @@ namespace Backend
                         break;
                     }
                     // The others see the hit on a player (RpcOnHit with the player flag)
-                    SendOthers(match, player, Rpc(player, RpcHitOther, point.Concat(new byte[] { 1 }).ToArray()));
+                    SendOthers(match, player, Rpc(player, RpcHitOther, pointAndNormal.Concat(new byte[] { 1 }).ToArray()));
                     float damage = Damage(player, weapon) * Falloff(stats.Value, distance) * (headshot ? match.HeadshotFactor : 1f);
                     Hit(match, player, target, weapon, match.OnlyHeadshots && !headshot ? 0 : damage, headshot, from);
                     break;
@@ -558,6 +558,7 @@ namespace Backend
                 }
             }
             victim.Damagers.Clear();
+            SendAll(match, PointsPacket(victim));
             SendAll(match, new[] { (byte)PacketId.DESTROY, victim.Id });
 
             Lobby lobby = match.Lobby;
@@ -586,19 +587,14 @@ namespace Backend
                     match.Team2 += points;
                 }
             }
-            SendAll(match, Packet(w =>
-            {
-                w.Write((byte)PacketId.PLAYER_POINTS);
-                w.Write(player.Id);
-                WritePoints(w, player);
-            }));
+            SendAll(match, PointsPacket(player));
         }
 
         // ---- rounds
 
         private void Tick()
         {
-            double now = Now;
+            double now = Clock;
             foreach (Match match in matches.Values.ToList())
             {
                 Lobby lobby = match.Lobby;
@@ -666,7 +662,7 @@ namespace Backend
             }
             match.Round++;
             match.RoundRunning = true;
-            match.Start = Now;
+            match.Start = Clock;
             if (lobby.MaxScore > 0 && match.Round >= lobby.MaxScore)
             {
                 lobby.Ending = true;
@@ -697,7 +693,7 @@ namespace Backend
             }
             match.RoundRunning = false;
             match.LastRoundByTime = byTime;
-            match.NextRound = Now + RoundPause;
+            match.NextRound = Clock + RoundPause;
             SendAll(match, Packet(w =>
             {
                 w.Write((byte)PacketId.ROUND_END);
@@ -762,6 +758,16 @@ namespace Backend
             w.Write(player.Assists);
         }
 
+        private static byte[] PointsPacket(GamePlayer player)
+        {
+            return Packet(w =>
+            {
+                w.Write((byte)PacketId.PLAYER_POINTS);
+                w.Write(player.Id);
+                WritePoints(w, player);
+            });
+        }
+
         /// <summary>HandlePlayerJoin's layout: id, loadout with the primary level after the special, grenades,
         /// points, name (uint16 length, UTF-8), team, zombie, level.</summary>
         private static byte[] JoinPacket(GamePlayer player)
@@ -793,7 +799,7 @@ namespace Backend
             {
                 w.Write((byte)PacketId.GAME_MODE);
                 w.Write(lobby.Mode);
-                w.Write((short)(Now - match.Start));
+                w.Write((short)(Clock - match.Start));
                 w.Write((byte)Math.Min(255, lobby.MaxPlayers));
                 w.Write(lobby.MaxScore);
                 w.Write(lobby.MaxTime);
