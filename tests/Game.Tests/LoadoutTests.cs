@@ -281,9 +281,8 @@ public class LoadoutTests : GameTest
         Press("Canvas/Loadout/Grenades/Grenade1/Buy");
         ConfirmBuy("5");
 
-        Frames.RunUntil(() => Account.Grenades == 2 && Active("Canvas/Loadout/Grenades/Grenade2/Buy"));
+        Frames.RunUntil(() => Account.Grenades == 2 && Active("Canvas/Loadout/Grenades/Grenade2/Buy") && PlayerPrefs.GetInt("GRENADE_COUNT") == 2);
         Assert.Equal(2, Account.Currencies[1]);
-        Assert.Equal(2, PlayerPrefs.GetInt("GRENADE_COUNT"));
         Assert.False(Active("Canvas/Loadout/Grenades/Grenade1/Buy"));
     }
 }
