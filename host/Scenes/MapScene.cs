@@ -191,6 +191,8 @@ namespace Host
             {
                 GameObject go = Ui.Node("Team" + team + "_" + i, parent);
                 go.tag = "SpawnPoint";
+                // Triggers lie on Ignore Raycast, so shots and the crosshair pass through them.
+                go.layer = 2;
                 go.transform.SetPositionAndRotation(positions[i], Quaternion.Euler(0f, yaw, 0f));
                 go.AddComponent<SpawnPoint>().team = team;
                 // The trigger in which SpawnPoint counts the players standing on it.
@@ -204,6 +206,7 @@ namespace Host
         private static void Pickup(string name, Transform parent, Transform prefabs, ItemSpawner.Type type, Vector3 position)
         {
             GameObject go = Ui.Node(name, parent);
+            go.layer = 2;
             go.transform.position = position;
             SphereCollider area = go.AddComponent<SphereCollider>();
             area.isTrigger = true;
