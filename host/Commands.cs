@@ -1,3 +1,4 @@
+// The host (the start), standing in for the engine's player and the touch screen: the typed commands.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

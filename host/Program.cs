@@ -1,3 +1,4 @@
+// The host (the start), standing in for the engine's player: start-up, the real-time frame loop and typed commands.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

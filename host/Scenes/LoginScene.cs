@@ -1,3 +1,4 @@
+// The host, standing in for the engine's scene file: the "Login" scene (the splash) built in code.
 using UnityEngine;
 using UnityEngine.UI;
 

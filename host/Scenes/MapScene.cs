@@ -1,3 +1,4 @@
+// The host, standing in for the engine's scene files: the five map scenes built in code.
 using System.Collections.Generic;
 using SimpleLocalization;
 using UnityEngine;

@@ -1,3 +1,4 @@
+// The host, standing in for the engine's scene file: the shop part of the "Menu" scene built in code.
 using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;

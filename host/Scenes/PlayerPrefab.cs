@@ -1,3 +1,4 @@
+// The host, standing in for the engine's prefab file: the player prefab built in code.
 using System.Collections.Generic;
 using SimpleJSON;
 using Smooth;

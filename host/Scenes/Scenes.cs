@@ -1,3 +1,4 @@
+// The host, standing in for the engine's build settings: the scenes it can load, by name.
 using UnityEngine;
 
 namespace Host

@@ -1,3 +1,4 @@
+// The host, standing in for the engine's editor: small helpers that make the scene objects in code.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
