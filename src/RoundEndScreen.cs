@@ -114,6 +114,7 @@ public class RoundEndScreen : MonoBehaviour
             // claimed once per reward event.
             this.currency0.text = $"{ownScore * 2}x";
             this.currency1.text = "1x";
+            ServerRequest.RoundDoubler().Start(this);
             AnalyticsManager.Track("Round Doubler");
         }
     }

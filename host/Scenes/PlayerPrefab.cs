@@ -34,12 +34,12 @@ namespace Host
     ///   Info                        PlayerIngameInfo (name and health over the head)
     ///   HUD                         PlayerUI.ui, inactive: Crosshair, Hitmarker, scopes, KillConfirmation, HealthBar,
     ///                               Ammo, WeaponSlots/Slot0..2, AutoShoot and ManualShoot (Shoot, Scope, Reload,
-    ///                               Grenade/Count), Joystick/Knob, TouchLook
+    ///                               Grenade/Count), Joystick/Knob, TouchLook, Jump
     /// </code>
     /// </summary>
     public static class PlayerPrefab
     {
-        /// <summary>The hand grenade's weapon name: content.json has no entry for it, so its stats are the defaults.</summary>
+        /// <summary>The hand grenade's weapon name: its content entry (in no loadout tab) gives its damage, blast radius and fuse.</summary>
         private const string GrenadeWeapon = "w18";
 
         private static readonly int LocalPlayer = LayerMask.NameToLayer(Player.LOCAL_PLAYER);
@@ -386,6 +386,8 @@ namespace Host
             ((RectTransform)pad.transform).sizeDelta = new Vector2(300f, 300f);
             Ui.Image("Knob", pad.transform).gameObject.AddComponent<JoystickController>();
             Ui.Object("TouchLook", h).AddComponent<MouseLookController>();
+            // The jump button's onClick entries in the prefab file: the motor's jump and the animation sent to the others.
+            Ui.Button("Jump", h, root.GetComponent<PlayerMotor>().Jump).onClick.AddListener(animator.Jump);
         }
 
         /// <summary>A button layout (inactive until PlayerUI picks it); only the manual one has the Shoot button.</summary>

@@ -53,6 +53,8 @@ namespace Backend
         public float MaxHealth = 100f;
         public float HeadshotFactor = 1.25f;
         public bool OnlyHeadshots;
+        /// <summary>Seconds between a Team Strike round's end (or both teams being there) and the next round.</summary>
+        public double RoundPause = 3;
         /// <summary>Team scores: points in Team Death Match, rounds won in Team Strike.</summary>
         public short Team1, Team2;
         /// <summary>Team Strike round, 0 while waiting for both teams.</summary>
@@ -107,8 +109,6 @@ namespace Backend
         private const short KillScore = 10, HeadshotBonus = 2, AssistScore = 2;
         /// <summary>Below this a player is falling out of the map (Player sends its fall death at -50).</summary>
         private const float FallY = -40f;
-        /// <summary>Seconds between a Team Strike round's end (or both teams being there) and the next round.</summary>
-        private const double RoundPause = 3;
         /// <summary>GameManager.ROUND_PRE_END_WARNING: from then on match making no longer joins the lobby.</summary>
         private const double EndingSoon = 30;
 
@@ -121,11 +121,25 @@ namespace Backend
         /// <summary>The bound UDP port (a free one when asked for 0).</summary>
         public int Port { get; private set; }
 
+        /// <summary>Milliseconds each packet waits before it goes out: a slow connection (0: none).</summary>
+        public int Lag;
+
         public GameServer(BackendServer backend, int port)
         {
             this.backend = backend;
             readFunc = Read;
-            writeFunc = (Socket socket, IPEndPoint addr, ref byte[] buffer) => socket.SendTo(buffer, addr);
+            writeFunc = (Socket socket, IPEndPoint addr, ref byte[] buffer) =>
+            {
+                byte[] packet = buffer;
+                if (Lag > 0)
+                {
+                    System.Threading.Tasks.Task.Delay(Lag).ContinueWith(_ => socket.SendTo(packet, addr));
+                }
+                else
+                {
+                    socket.SendTo(packet, addr);
+                }
+            };
             OnValidation = Validate;
             OnConnect = (connection, data) => Locked(() => Join(connection, data));
             OnDisconnect = (connection, data) => Locked(() => Leave(connection));
@@ -484,7 +498,7 @@ namespace Backend
 
         /// <summary>
         /// The weapon's damage, with the upgrade effect ("upgrade_effect" percent a level above 1) on the primary.
-        /// A weapon not in the content (a grenade) has the client's WeaponStats.Default damage of 10.
+        /// A weapon not in the content has the client's WeaponStats.Default damage of 10.
         /// </summary>
         private float Damage(GamePlayer attacker, byte weapon)
         {
@@ -617,7 +631,7 @@ namespace Backend
                 }
                 else if (match.Round == 0 && match.NextRound < 0 && HasTeam(match, 1) && HasTeam(match, 2))
                 {
-                    match.NextRound = now + RoundPause;
+                    match.NextRound = now + match.RoundPause;
                 }
                 if (match.NextRound >= 0 && now >= match.NextRound)
                 {
@@ -693,7 +707,7 @@ namespace Backend
             }
             match.RoundRunning = false;
             match.LastRoundByTime = byTime;
-            match.NextRound = Clock + RoundPause;
+            match.NextRound = Clock + match.RoundPause;
             SendAll(match, Packet(w =>
             {
                 w.Write((byte)PacketId.ROUND_END);

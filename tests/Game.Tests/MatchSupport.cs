@@ -163,6 +163,7 @@ public abstract class MatchTest : GameTest
     /// dead with head shots (the shot-hit message 3 that PlayerShootLogic sends).</summary>
     protected static void KillBot(Bot bot)
     {
+        int deaths = bot.Received(NetworkManager.PacketId.DESTROY).Count(p => p[1] == bot.Id);
         Host.Commands.Press("Manager/Canvas/SpawnScreen/Spawn");
         bot.Send((byte)NetworkManager.PacketId.PLAYER_SPAWN);
         NetworkManager network = Manager.Network();
@@ -180,7 +181,7 @@ public abstract class MatchTest : GameTest
         Frames.RunUntil(() =>
         {
             server.SendReliableOrdered(shot);
-            return bot.Disconnect != null || bot.Received(NetworkManager.PacketId.DESTROY).Any(p => p[1] == bot.Id);
+            return bot.Disconnect != null || bot.Received(NetworkManager.PacketId.DESTROY).Count(p => p[1] == bot.Id) > deaths;
         });
     }
 
@@ -188,5 +189,21 @@ public abstract class MatchTest : GameTest
     {
         GameObject go = Host.Commands.Find(path);
         return go != null && go.activeInHierarchy;
+    }
+}
+
+public static class BotActions
+{
+    /// <summary>The bot shoots the player with the given id in the head (the shot-hit message 3).</summary>
+    public static void Shoot(this Bot bot, byte target)
+    {
+        bot.Send(NetUtil.QuickWrite(w =>
+        {
+            w.Write((byte)NetworkManager.PacketId.PLAYER_SHOOT);
+            w.Write(target);
+            w.Write(true);
+            w.Write(2f);
+            w.Write(new byte[36]);
+        }));
     }
 }
