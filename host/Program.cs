@@ -50,6 +50,8 @@ namespace Host
                 }
                 Commands.Tick();
             }
+            // Tears the scene down as the engine does on quit, so a match disconnects and its network worker ends.
+            Engine.Reset();
             return 0;
         }
     }

@@ -242,7 +242,7 @@ namespace Backend
                     return other.Exp.ToString();
                 case "get/leaderboards/trophies":
                     JsonObject board = new JsonObject();
-                    foreach (Account entry in accounts.Values.OrderByDescending(x => x.Trophies).Take(100))
+                    foreach (Account entry in accounts.Values.Where(x => x.Trophies > 0).OrderByDescending(x => x.Trophies).Take(100))
                     {
                         board[entry.Id] = new JsonObject { ["username"] = entry.Name, ["value"] = entry.Trophies };
                     }

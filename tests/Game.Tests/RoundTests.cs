@@ -13,6 +13,9 @@ public class RoundTests : MatchTest
     public void RoundEndShowsTheTimeLeftTheResultAndTheRewardsWhichTheAdDoubles()
     {
         StartToMenu();
+        // As in a fresh process, no round-end ad is loaded yet (the flag is static: a stale one would show
+        // the ad another screen preloaded since, which rewards that screen).
+        typeof(RoundEndScreen).GetField("loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         Lobby lobby = NewLobby(GameMode.Mode.FREE_FOR_ALL, maxTime: 34, maxScore: 10);
         Bot robo = AddBot(lobby, "Robo");
         AddBot(lobby, "Ruby");
