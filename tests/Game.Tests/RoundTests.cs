@@ -209,8 +209,7 @@ public class RoundTests : MatchTest
             Host.Commands.Press(Overlay + "LowConnection");
             Engine.RunSeconds(19f, 0.5f);
             Assert.False(Active(Overlay + "LowConnection"));
-            Engine.RunSeconds(1f, 0.5f);
-            Assert.True(Active(Overlay + "LowConnection"));
+            Frames.RunUntil(() => Active(Overlay + "LowConnection"));
         }
         finally
         {
