@@ -148,7 +148,7 @@ public class FightTests : MatchTest
         Transform killer = SpawnBot(bot, behind);
 
         // A body hit from the bot (20 damage): the indicator of where it came from, the health bar at 80 %.
-        Shoot(bot, player.GetId(), behind);
+        bot.Shoot(player.GetId(), false, 5f, behind);
         Frames.RunUntil(() => body.Find("HUD/HitIndicators").GetComponentInChildren<HitIndicator>() != null);
         float hit = Time.time;
         Engine.Step(1f / 30f);
@@ -161,7 +161,7 @@ public class FightTests : MatchTest
         // Killed by the bot: the kill screen with its name and loadout, and the kill cam on it for 4 s.
         for (int i = 0; i < 5; i++)
         {
-            Shoot(bot, player.GetId(), behind);
+            bot.Shoot(player.GetId(), false, 5f, behind);
         }
         Frames.RunUntil(() => Active("Manager/Canvas/KillScreen"));
         float death = Time.time;
@@ -178,20 +178,6 @@ public class FightTests : MatchTest
         body = Spawn();
         Assert.False(Active("Manager/Canvas/SpawnScreen"));
         Assert.Equal((true, 100f), (Me(lobby).Alive, Me(lobby).Health));
-    }
-
-    /// <summary>The bot's shot hit on the target (message 3): body hit, 5 m, from the position.</summary>
-    private static void Shoot(Bot bot, byte target, Vector3 from)
-    {
-        bot.Send(NetUtil.QuickWrite(w =>
-        {
-            w.Write((byte)NetworkManager.PacketId.PLAYER_SHOOT);
-            w.Write(target);
-            w.Write(false);
-            w.Write(5f);
-            w.Write(new byte[24]);
-            NetUtil.Write(w, from);
-        }));
     }
 
     /// <summary>The health bar's fill (its material's _Progress).</summary>

@@ -194,16 +194,17 @@ public abstract class MatchTest : GameTest
 
 public static class BotActions
 {
-    /// <summary>The bot shoots the player with the given id in the head (the shot-hit message 3).</summary>
-    public static void Shoot(this Bot bot, byte target)
+    /// <summary>The bot's shot hit on the player with the given id (message 3): head or body, distance, from the position.</summary>
+    public static void Shoot(this Bot bot, byte target, bool headshot = true, float distance = 2f, Vector3 from = default(Vector3))
     {
         bot.Send(NetUtil.QuickWrite(w =>
         {
             w.Write((byte)NetworkManager.PacketId.PLAYER_SHOOT);
             w.Write(target);
-            w.Write(true);
-            w.Write(2f);
-            w.Write(new byte[36]);
+            w.Write(headshot);
+            w.Write(distance);
+            w.Write(new byte[24]);
+            NetUtil.Write(w, from);
         }));
     }
 }
