@@ -10,6 +10,7 @@ using System.Text;
 using System.Threading;
 using TheNextFlow.UnityPlugins;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -27,6 +28,15 @@ namespace Host
             "call <path> <method> [arg] send the message to the object (arg: number, bool, enum name, object path or text)\n" +
             "wait <seconds>             run the game for that long\n" +
             "texts                      every active Text of the scene: path and text\n" +
+            "show <path>                the object: active, world position and rotation; each Image's fill and\n" +
+            "                           material _Progress and each Slider's value in it and its children\n" +
+            "touch <path> [dx dy] [id]  a finger (id, default 0) goes down on the object at its screen position and\n" +
+            "                           drags dx, dy pixels (pointer down, drag): touch Joystick/Knob 0 150 holds\n" +
+            "                           the movement stick forward\n" +
+            "lift <path> [id]           that finger lifts (pointer up): lift Joystick/Knob lets the stick go\n" +
+            "look <dx> <dy> [seconds]   a finger (id 1) drags on the free screen from the right half's centre by\n" +
+            "                           dx, dy pixels over the seconds (default 0.5), then lifts: turns and tilts the view\n" +
+            "key <name> down|up         hold or release a key (G throws a grenade, R reloads, on release)\n" +
             "dialogs                    the pending native dialogs\n" +
             "answer <button>            press a button (index or label) of the oldest dialog\n" +
             "quit                       end (also at the end of the input)\n" +
@@ -35,18 +45,19 @@ namespace Host
         private static readonly Stopwatch clock = Stopwatch.StartNew();
         private static double lastStep;
 
-        /// <summary>Runs one frame once a frame's time (Application.targetFrameRate) has passed since the last, else sleeps until then.</summary>
-        public static void Tick()
+        /// <summary>Runs one frame once a frame's time (Application.targetFrameRate) has passed since the last, else sleeps until then; true when a frame ran.</summary>
+        public static bool Tick()
         {
             double frame = 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30);
             double now = clock.Elapsed.TotalSeconds;
             if (now - lastStep < frame)
             {
                 Thread.Sleep(Math.Max(1, (int)((frame - (now - lastStep)) * 1000)));
-                return;
+                return false;
             }
             Engine.Step((float)Math.Min(now - lastStep, 0.1));
             lastStep = now;
+            return true;
         }
 
         /// <summary>Runs the game in real time for the given seconds (or until it asks to quit).</summary>
@@ -92,6 +103,31 @@ namespace Host
                         {
                             output.WriteLine(text);
                         }
+                        break;
+                    case "show":
+                        Need(words, 2);
+                        foreach (string shown in Show(string.Join(" ", words.Skip(1))))
+                        {
+                            output.WriteLine(shown);
+                        }
+                        break;
+                    case "touch":
+                        Need(words, 2);
+                        output.WriteLine(Touch(words[1], words.Count > 3 ? Number(words[2]) : 0f, words.Count > 3 ? Number(words[3]) : 0f,
+                            words.Count == 3 || words.Count > 4 ? int.Parse(words[words.Count - 1], CultureInfo.InvariantCulture) : 0));
+                        break;
+                    case "lift":
+                        Need(words, 2);
+                        output.WriteLine(Lift(words[1], words.Count > 2 ? int.Parse(words[2], CultureInfo.InvariantCulture) : 0));
+                        break;
+                    case "look":
+                        Need(words, 3);
+                        Look(Number(words[1]), Number(words[2]), words.Count > 3 ? Number(words[3]) : 0.5f);
+                        break;
+                    case "key":
+                        Need(words, 3);
+                        Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2].ToLowerInvariant() == "down");
+                        output.WriteLine("key " + words[1] + " " + words[2]);
                         break;
                     case "dialogs":
                         foreach (string dialog in Dialogs())
@@ -144,37 +180,21 @@ namespace Host
         /// <summary>Invokes the onClick of the Button on the object; the answer notes a button that could not be tapped on a screen.</summary>
         public static string Press(string path)
         {
-            GameObject go = Find(path);
-            if (go == null)
-            {
-                throw new ArgumentException("no object '" + path + "'");
-            }
+            GameObject go = Existing(path);
             Button button = go.GetComponent<Button>();
             if (button == null)
             {
                 throw new ArgumentException(PathOf(go) + " has no Button");
             }
             string note = !go.activeInHierarchy ? " (note: inactive)" : !button.interactable ? " (note: not interactable)" : "";
-            try
-            {
-                button.onClick.Invoke();
-            }
-            catch (Exception e)
-            {
-                // As the engine does with an event listener that throws: logged, the frame goes on.
-                UnityEngine.Debug.LogException(e);
-            }
+            Handle<Button>(go, b => b.onClick.Invoke());
             return "pressed " + PathOf(go) + note;
         }
 
         /// <summary>SendMessage to the object, the argument converted to the parameter type of the method.</summary>
         public static string Call(string path, string method, string arg = null)
         {
-            GameObject go = Find(path);
-            if (go == null)
-            {
-                throw new ArgumentException("no object '" + path + "'");
-            }
+            GameObject go = Existing(path);
             if (!go.activeInHierarchy)
             {
                 return PathOf(go) + " is inactive: the message reaches nobody";
@@ -189,6 +209,81 @@ namespace Host
             return UnityEngine.Object.FindObjectsOfType<Text>()
                 .Select(t => PathOf(t.gameObject) + ": " + t.text.Replace("\n", "\\n"))
                 .ToList();
+        }
+
+        /// <summary>What the screen shows of the object: active, world position and rotation, then each Image (fill, material _Progress) and Slider in it and its children.</summary>
+        public static List<string> Show(string path)
+        {
+            GameObject go = Existing(path);
+            Transform t = go.transform;
+            var lines = new List<string>
+            {
+                PathOf(go) + ": " + (go.activeInHierarchy ? "active" : "inactive") + ", position " + Xyz(t.position) + ", rotation " + Xyz(t.eulerAngles),
+            };
+            foreach (Image image in go.GetComponentsInChildren<Image>(true))
+            {
+                lines.Add("  " + PathOf(image.gameObject) + ": fill " + image.fillAmount.ToString("F2", CultureInfo.InvariantCulture)
+                    + ", progress " + image.material.GetFloat("_Progress").ToString("F2", CultureInfo.InvariantCulture) + (image.gameObject.activeInHierarchy ? "" : " (inactive)"));
+            }
+            foreach (Slider slider in go.GetComponentsInChildren<Slider>(true))
+            {
+                lines.Add("  " + PathOf(slider.gameObject) + ": slider " + slider.value.ToString("F2", CultureInfo.InvariantCulture) + (slider.gameObject.activeInHierarchy ? "" : " (inactive)"));
+            }
+            return lines;
+        }
+
+        /// <summary>
+        /// A finger goes down on the object at its screen position (the HUD's positions are screen pixels) and drags by
+        /// dx, dy: OnPointerDown, then OnDrag, to the object's pointer handlers, as the engine feeds them a touch.
+        /// </summary>
+        public static string Touch(string path, float dx, float dy, int finger)
+        {
+            GameObject go = Existing(path);
+            if (!go.activeInHierarchy)
+            {
+                return PathOf(go) + " is inactive: no finger can touch it";
+            }
+            Vector2 at = go.transform.position;
+            Handle<IPointerDownHandler>(go, handler => handler.OnPointerDown(Pointer(finger, at)));
+            Handle<IDragHandler>(go, handler => handler.OnDrag(Pointer(finger, at + new Vector2(dx, dy))));
+            return "finger " + finger + " down on " + PathOf(go) + (dx != 0f || dy != 0f ? " and dragged by " + dx + ", " + dy : "");
+        }
+
+        /// <summary>The finger lifts from the object: OnPointerUp to its pointer handlers.</summary>
+        public static string Lift(string path, int finger)
+        {
+            GameObject go = Existing(path);
+            Handle<IPointerUpHandler>(go, handler => handler.OnPointerUp(Pointer(finger, go.transform.position)));
+            return "finger " + finger + " lifted from " + PathOf(go);
+        }
+
+        /// <summary>
+        /// A finger (id 1) on the free screen, from the right half's centre, moves by dx, dy pixels over the seconds and
+        /// lifts, read through Input (touchCount, GetTouch): began, moved each frame, ended in the last frame.
+        /// </summary>
+        public static void Look(float dx, float dy, float seconds)
+        {
+            var touch = new Touch { fingerId = 1, position = new Vector2(Screen.width * 0.75f, Screen.height * 0.5f), phase = TouchPhase.Began };
+            Vector2 from = touch.position;
+            double start = clock.Elapsed.TotalSeconds;
+            while (!Application.quitRequested)
+            {
+                Input.SetTouches(touch);
+                if (!Tick())
+                {
+                    continue;
+                }
+                if (touch.phase == TouchPhase.Ended)
+                {
+                    break;
+                }
+                float done = Mathf.Clamp01((float)((clock.Elapsed.TotalSeconds - start) / Math.Max(seconds, 0.01)));
+                Vector2 to = from + new Vector2(dx, dy) * done;
+                touch.deltaPosition = to - touch.position;
+                touch.position = to;
+                touch.phase = done >= 1f ? TouchPhase.Ended : TouchPhase.Moved;
+            }
+            Input.SetTouches();
         }
 
         /// <summary>The pending native dialogs, oldest first: title, message and buttons.</summary>
@@ -224,6 +319,47 @@ namespace Host
             }
             MobileNativePopups.Press(index);
             return "answered " + dialog.title + ": " + dialog.buttons[index];
+        }
+
+        private static GameObject Existing(string path)
+        {
+            GameObject go = Find(path);
+            if (go == null)
+            {
+                throw new ArgumentException("no object '" + path + "'");
+            }
+            return go;
+        }
+
+        /// <summary>Runs the event on each handler of the object; one that throws is logged, as the engine does, and the frame goes on.</summary>
+        private static void Handle<T>(GameObject go, Action<T> run)
+        {
+            foreach (T handler in go.GetComponents<T>())
+            {
+                try
+                {
+                    run(handler);
+                }
+                catch (Exception e)
+                {
+                    UnityEngine.Debug.LogException(e);
+                }
+            }
+        }
+
+        private static PointerEventData Pointer(int finger, Vector2 position)
+        {
+            return new PointerEventData(EventSystem.current) { pointerId = finger, position = position };
+        }
+
+        private static string Xyz(Vector3 v)
+        {
+            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", v.x, v.y, v.z);
+        }
+
+        private static float Number(string word)
+        {
+            return float.Parse(word, CultureInfo.InvariantCulture);
         }
 
         /// <summary>The path from the root: "Canvas/Header/userName".</summary>
