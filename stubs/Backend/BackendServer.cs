@@ -20,6 +20,7 @@ namespace Backend
             string port = Environment.GetEnvironmentVariable("BACKEND_HTTP_PORT");
             using (BackendServer server = new BackendServer(string.IsNullOrEmpty(port) ? 8780 : int.Parse(port)))
             {
+                int.TryParse(Environment.GetEnvironmentVariable("BACKEND_LAG"), out server.GameServer.Lag);
                 Console.WriteLine("Backend: " + server.ApiUrl + " (game servers at 127.0.0.1:" + server.UdpPort + ")");
                 Thread.Sleep(Timeout.Infinite);
             }
@@ -353,9 +354,9 @@ namespace Backend
                     a.Items[arg] = level + 1;
                     return Done(a);
                 case "buy/skin/*":
-                    return BuyOnce(a, arg, Item("skins", arg), "value");
+                    return BuyOnce(a, arg, Item("skins", arg));
                 case "buy/accessory/*":
-                    return BuyOnce(a, arg, Item("accessories", arg), "rarity");
+                    return BuyOnce(a, arg, Item("accessories", arg));
                 case "buy/chest/*":
                     Pay(a, Item("chests", arg));
                     a.Items[arg] = a.Count(arg) + 1;
@@ -499,13 +500,9 @@ namespace Backend
             a.Currencies[currency] -= price;
         }
 
-        /// <summary>Skins and accessories: bought once; rarity 4 only through the store.</summary>
-        private static JsonNode BuyOnce(Account a, string id, JsonNode item, string rarityKey)
+        /// <summary>Skins and accessories: bought once.</summary>
+        private static JsonNode BuyOnce(Account a, string id, JsonNode item)
         {
-            if (Int(item[rarityKey]) == 4)
-            {
-                throw new Refusal(403, "store only");
-            }
             if (a.Count(id) > 0)
             {
                 throw new Refusal(409, "already owned");

@@ -40,6 +40,8 @@ namespace Backend
         internal Match Match;
         internal Connection Connection;
         internal bool SpawnedThisRound;
+        /// <summary>When the player joined (Clock seconds); the round end pays trophies and bonus a minute since.</summary>
+        public double Joined;
         /// <summary>Who hurt the player in this life (assists).</summary>
         internal readonly HashSet<GamePlayer> Damagers = new HashSet<GamePlayer>();
     }
@@ -308,7 +310,7 @@ namespace Backend
             {
                 Id = id, UserId = user, Level = (byte)Math.Min(255, account.Level), Loadout = loadout,
                 PrimaryLevel = (byte)account.Count("w" + loadout[0]), Grenades = (byte)account.Grenades,
-                Match = match, Connection = connection
+                Match = match, Connection = connection, Joined = Clock
             };
             // HandlePlayerJoin reads a join only with a name of 3 bytes or more
             player.Name = (account.Name.Length > 0 ? account.Name : "Player" + id).PadRight(3);
@@ -718,18 +720,36 @@ namespace Backend
         }
 
         /// <summary>The round's end: each player is paid (score as currency 0, which game/double pays again, and
-        /// exp_ratio exp a kill) and disconnected with ROUND_END and the reason; the lobby goes.</summary>
+        /// exp_ratio exp a kill), credited the trophies and bonus the round-end screen shows and the kills towards
+        /// an open daily mission, and disconnected with ROUND_END and the reason; the lobby goes.</summary>
         private void End(Match match, byte reason)
         {
             match.Ended = true;
             match.Lobby.Ending = true;
             int expRatio = (int)Num(backend.Controlling["exp_ratio"]);
+            List<GamePlayer> board = match.players.OrderByDescending(p => p.Score).ToList();
             foreach (GamePlayer player in match.players)
             {
                 Account account = backend.GetAccount(player.UserId);
                 account.Currencies[0] += Math.Max((short)0, player.Score);
                 account.LastRoundScore = Math.Max((short)0, player.Score);
                 account.Exp += player.Kills * expRatio;
+                if (player.Score > 0)
+                {
+                    // RoundEndScreen.Show's rank: -2 the team won, -1 it lost, else the place in the top 3 (0 below it)
+                    int own = reason == EndOpponentLeft ? int.MaxValue : player.Team == 1 ? match.Team1 : match.Team2;
+                    int other = player.Team == 1 ? match.Team2 : match.Team1, place = board.IndexOf(player) + 1;
+                    int rank = match.Lobby.Mode != 0 && own != other ? (own > other ? -2 : -1) : place <= 3 ? place : 0;
+                    // Bonus (currency 0) and trophies by rank a minute played; a place counts its distance into the upper half
+                    int minutes = (int)MathF.Round((float)(Clock - player.Joined) / 60), half = (board.Count + 1) / 2;
+                    account.Currencies[0] += Math.Max(0, (int)Num(backend.Controlling["bonus"][rank.ToString()]) * minutes);
+                    account.Trophies += (int)Num(backend.Controlling["trophies"][rank > 0 ? "1" : rank.ToString()]) * minutes
+                        * (rank > 0 ? half - (rank <= half ? rank - 1 : rank) : 1);
+                }
+                if (DateTimeOffset.UtcNow.ToUnixTimeSeconds() >= account.MissionTimestamp)
+                {
+                    account.MissionValue = Math.Min(25, account.MissionValue + player.Kills);
+                }
                 players.Remove(player.Connection);
                 player.Connection.Disconnect(new[] { (byte)DisconnectReason.ROUND_END, reason });
             }

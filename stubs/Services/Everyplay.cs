@@ -1,6 +1,6 @@
 // Stand-in for the Everyplay screen-recording SDK: recording is ready from the start; it keeps the
-// recording state, metadata and counts of what was recorded and shown, and raises RecordingStopped
-// when a recording stops.
+// recording state, metadata and counts of what was recorded and shown, prints a line for each window
+// it shows, and raises RecordingStopped when a recording stops.
 using System;
 using System.Collections.Generic;
 
@@ -61,6 +61,7 @@ public static class Everyplay
     public static void ShowSharingModal()
     {
         SharingModalCount++;
+        Console.WriteLine("Everyplay: sharing window");
     }
 
     /// <summary>
@@ -71,11 +72,13 @@ public static class Everyplay
         if (RecordingCount > 0)
         {
             PlaybackCount++;
+            Console.WriteLine("Everyplay: playing the last recording");
         }
     }
 
     public static void Show()
     {
         ShowCount++;
+        Console.WriteLine("Everyplay: recordings window");
     }
 }

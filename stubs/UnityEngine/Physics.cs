@@ -376,7 +376,7 @@ namespace UnityEngine
 
         /// <summary>
         /// One physics step: moves every non-kinematic body by its velocity (in small enough sub-steps), pushes it out of
-        /// solid colliders of other bodies and the level, then sends the collision and trigger messages.
+        /// solid colliders of other bodies and the level (with friction), then sends the collision and trigger messages.
         /// </summary>
         public static void Simulate(float step)
         {
@@ -424,8 +424,9 @@ namespace UnityEngine
                             pushed = true;
                             Vector3 n = push.normalized;
                             float into = Vector3.Dot(body.velocity, n);
+                            // Plain friction: the speed along the surface drops by as much as the speed into it stopped.
                             if (into < 0f)
-                                body.velocity -= n * into;
+                                body.velocity = Vector3.MoveTowards(body.velocity - n * into, Vector3.zero, -into);
                         }
                     }
                     if (!pushed)

@@ -95,7 +95,8 @@ namespace UnityEngine
         /// <summary>Set once Quit was called; the host ends its loop.</summary>
         public static bool quitRequested { get; private set; }
 
-        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+        /// <summary>Tells the log and prints the address (the game filters its own logs out).</summary>
+        public static void OpenURL(string url) { RaiseLog("OpenURL: " + url, "", LogType.Log); Console.Out.WriteLine("OpenURL: " + url); }
         public static void Quit() { quitRequested = true; }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)

@@ -29,6 +29,7 @@ public class RoundTests : MatchTest
 
         // Two minutes played: the bonus and trophies are per minute (BONUS_VALUE1 15, TRHOPY_CHANGES1 5).
         Api.lastJoinTime = Time.time - 120f;
+        Server.Find(lobby.Id).Players.ForEach(p => p.Joined -= 120);
         int gold = Account.Currencies[0];
         KillBot(robo);
         Frames.RunUntil(() => Active(Screen));
@@ -37,12 +38,13 @@ public class RoundTests : MatchTest
         // Kills, deaths, assists, exp (5 a kill), trophies and bonus for place 1 of 3, the score as gold and its double.
         Assert.Equal(new[] { "1", "0", "0", "5", "+20", "12x", "30x", "24x" }, new[] { "Stats/Kills/Value", "Stats/Deaths/Value", "Stats/Assists/Value",
             "Stats/Exp/Value", "Stats/Trophies/Value", "Stats/Rewards/Currency0", "Bonus/Currency", "RewardButton/Currency0" }.Select(p => Text(Screen + p)));
-        Assert.Equal(gold + 12, Account.Currencies[0]);
+        // The account has what the screen shows: the score and bonus as gold, the trophies, and the kill for the daily mission.
+        Assert.Equal((gold + 12 + 30, 20, 1), (Account.Currencies[0], Account.Trophies, Account.MissionValue));
 
         Host.Commands.Press(Screen + "RewardButton");
         Frames.RunUntil(() => !Active(Screen + "RewardButton"));
         Assert.Equal(("24x", "1x"), (Text(Screen + "Stats/Rewards/Currency0"), Text(Screen + "Stats/Rewards/Currency1")));
-        Frames.RunUntil(() => Account.Currencies[0] == gold + 24);
+        Frames.RunUntil(() => Account.Currencies[0] == gold + 24 + 30);
         int shown = TJPlacement.Shown.Count;
         Host.Commands.Press(Screen + "Leave");
         Frames.RunUntil(() => ActiveScene == "Menu" && TJPlacement.Shown.Count > shown);

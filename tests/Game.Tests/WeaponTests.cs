@@ -100,13 +100,14 @@ public class WeaponTests : MatchTest
         Account.Grenades = 1;
         StartToMenu();
         Lobby lobby = JoinAndSpawn(new Vector3(0f, 0f, -10f));
-        Bot bot = BotAt(lobby, new Vector3(-10f, 0f, -20f));
-        // Two rounds of the rifle, the grenade thrown far away, then the pistol in hand.
+        Bot bot = BotAt(lobby, new Vector3(1.5f, 0f, 4.5f));
+        // Two rounds of the rifle, the grenade thrown ahead (it lands 10 m on and comes to rest by the bot), then the pistol in hand.
         Host.Commands.Press(hud + "ManualShoot/Shoot");
         Engine.RunSeconds(0.5f);
         Host.Commands.Press(hud + "ManualShoot/Grenade");
         Engine.RunSeconds(3.1f);
         Assert.Equal(("28", "0", false), (Text(hud + "Ammo/CurrentAmmo"), Text(hud + "ManualShoot/Grenade/Count"), Interactable(hud + "ManualShoot/Grenade")));
+        Frames.RunUntil(() => Health(lobby, bot.User) < 100f);
         Host.Commands.Press(hud + "WeaponSlots/Slot1");
         Frames.RunUntil(() => Active(me.name + "/Pivot/Weapons/w17"));
         for (int i = 0; i < 3; i++)
