@@ -151,7 +151,7 @@ public class FightTests : MatchTest
         bot.Shoot(player.GetId(), false, 5f, behind);
         Frames.RunUntil(() => body.Find("HUD/HitIndicators").GetComponentInChildren<HitIndicator>() != null);
         float hit = Time.time;
-        Engine.Step(1f / 30f);
+        Frames.RunUntil(() => HealthBar(player) < 1f);
         Assert.Equal(0.8f, HealthBar(player), 3);
         // The settings (healing: after 5 s without damage, 5 every 0.5 s) heal it back to full.
         Frames.RunUntil(() => Me(lobby).Health > 80f, 10f);

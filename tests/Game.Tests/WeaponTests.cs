@@ -73,6 +73,7 @@ public class WeaponTests : MatchTest
         Frames.RunUntil(() => Health(lobby, bot.User) < 100f && !GameObject.Find("Arrow(Clone)"));
         Frames.RunUntil(() => Active(me.name + "/Pivot/Weapons/w13/Arrow"));
         Assert.Equal(("1", "/8"), (Text(hud + "Ammo/CurrentAmmo"), Text(hud + "Ammo/TotalAmmo")));
+        Frames.RunUntil(() => bot.Received(NetworkManager.PacketId.RPC).Any(p => p[1] == bot.Id && p[2] == Ids.RPC_PLAYER_HEALTH_UPDATE));
         Assert.Equal(new[] { 30f }, bot.Received(NetworkManager.PacketId.RPC)
             .Where(p => p[1] == bot.Id && p[2] == Ids.RPC_PLAYER_HEALTH_UPDATE).Select(p => BitConverter.ToSingle(p, 3)));
     }
