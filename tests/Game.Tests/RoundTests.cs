@@ -83,6 +83,8 @@ public class RoundTests : MatchTest
 
         // Round 2 runs out of time with both alive: a draw.
         RoundStarts(2, bot);
+        // Round 1's tag hides 2 s after it showed; a slow run would otherwise hide it with round 2's draw tag.
+        Frames.RunUntil(() => !Active(Overlay + "WinTag"));
         lobby.MaxTime = 1;
         Frames.RunUntil(() => Active(Overlay + "DrawTag"));
         Assert.False(Active(Overlay + "WinTag"));
