@@ -126,7 +126,11 @@ namespace Host
                         break;
                     case "key":
                         Need(words, 3);
-                        Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2].ToLowerInvariant() == "down");
+                        if (words[2] != "down" && words[2] != "up")
+                        {
+                            throw new ArgumentException("key <name> down|up");
+                        }
+                        Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true), words[2] == "down");
                         output.WriteLine("key " + words[1] + " " + words[2]);
                         break;
                     case "dialogs":
