@@ -181,7 +181,7 @@ namespace Host
                 .FirstOrDefault();
         }
 
-        /// <summary>Invokes the onClick of the Button on the object; the answer notes a button that could not be tapped on a screen.</summary>
+        /// <summary>Invokes the onClick of the Button on the object, as a tap does: an inactive or not interactable button is not clicked.</summary>
         public static string Press(string path)
         {
             GameObject go = Existing(path);
@@ -190,9 +190,12 @@ namespace Host
             {
                 throw new ArgumentException(PathOf(go) + " has no Button");
             }
-            string note = !go.activeInHierarchy ? " (note: inactive)" : !button.interactable ? " (note: not interactable)" : "";
+            if (!go.activeInHierarchy || !button.interactable)
+            {
+                return PathOf(go) + " is " + (go.activeInHierarchy ? "not interactable" : "inactive") + ": the tap does nothing";
+            }
             Handle<Button>(go, b => b.onClick.Invoke());
-            return "pressed " + PathOf(go) + note;
+            return "pressed " + PathOf(go);
         }
 
         /// <summary>SendMessage to the object, the argument converted to the parameter type of the method.</summary>

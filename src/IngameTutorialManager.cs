@@ -25,6 +25,7 @@ public class IngameTutorialManager : MonoBehaviour
 	private bool isTutorialActive;
 	private bool isStageActive;
 	private Stage currentStage;
+	private Coroutine nextStage;
 
 	void Awake()
 	{
@@ -50,7 +51,8 @@ public class IngameTutorialManager : MonoBehaviour
 	{
 		if (isTutorialActive)
 		{
-			StopCoroutine("StartNextStage");
+			if (nextStage != null)
+				StopCoroutine(nextStage);
 			scenes[(byte)currentStage].SetActive(false);
 			isStageActive = false;
 		}
@@ -91,7 +93,8 @@ public class IngameTutorialManager : MonoBehaviour
 
 	public void NextStage(Stage stage)
 	{
-		StopCoroutine("StartNextStage");
+		if (nextStage != null)
+			StopCoroutine(nextStage);
 
 		scenes[(byte)currentStage].SetActive(false);
 
@@ -109,7 +112,7 @@ public class IngameTutorialManager : MonoBehaviour
 		}
 
 		// The first stage shows at once. After a completed stage the next one waits 1 s.
-		StartCoroutine(StartNextStage(stage, isStageActive ? STAGE_TRANSITION_TIME : 0.0f));
+		nextStage = StartCoroutine(StartNextStage(stage, isStageActive ? STAGE_TRANSITION_TIME : 0.0f));
 		isStageActive = false;
 
 		// The stage is saved before it is shown, so a restart resumes at it.
@@ -134,6 +137,7 @@ public class IngameTutorialManager : MonoBehaviour
 	private void EndTutorial()
 	{
 		PlayerPrefs.SetInt("INGAME_TUTORIAL_STAGE", -1);
+		isTutorialActive = false;
 		gameObject.SetActive(false);
 	}
 }

@@ -385,13 +385,14 @@ namespace Backend
                     return Done(a);
 
                 case "game/double":
-                    if (a.LastRoundScore <= 0)
+                    // The round-end screen shows the score again and 1 gold, a score of 0 included
+                    if (a.LastRoundScore < 0)
                     {
                         throw new Refusal(409, "nothing to double");
                     }
                     a.Currencies[0] += a.LastRoundScore;
                     a.Currencies[1] += 1;
-                    a.LastRoundScore = 0;
+                    a.LastRoundScore = -1;
                     return Done(a);
                 case "game/mission/collect/daily_mission":
                     long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -55,8 +55,9 @@ namespace Backend
         public float MaxHealth = 100f;
         public float HeadshotFactor = 1.25f;
         public bool OnlyHeadshots;
-        /// <summary>Seconds between a Team Strike round's end (or both teams being there) and the next round.</summary>
-        public double RoundPause = 3;
+        /// <summary>Seconds between a Team Strike round's end (or both teams being there) and the next round. It outlasts
+        /// the client's 4 s kill cam: a kill cam that ends after the next spawn shows the spectator screen over the player.</summary>
+        public double RoundPause = 5;
         /// <summary>Team scores: points in Team Death Match, rounds won in Team Strike.</summary>
         public short Team1, Team2;
         /// <summary>Team Strike round, 0 while waiting for both teams.</summary>

@@ -34,8 +34,9 @@ namespace Backend
         public readonly HashSet<int> ReferralCollected = new HashSet<int>();
         /// <summary>The highest level whose level-up reward was collected.</summary>
         public int RewardedLevel = 1;
-        /// <summary>The currency 0 payout of the last round, which game/double pays once more.</summary>
-        public int LastRoundScore;
+        /// <summary>The currency 0 payout of the last round, which game/double pays once more; -1 when there is none
+        /// to double (no round end yet, or it was doubled).</summary>
+        public int LastRoundScore = -1;
 
         public Account(string id)
         {

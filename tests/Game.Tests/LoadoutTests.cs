@@ -149,8 +149,8 @@ public class LoadoutTests : GameTest
         SwipeTo(1);
         Assert.True(Active("Canvas/Loadout/locked"));
 
-        // UpdateUI keeps bTest hidden; the trial dialog is what it opens.
-        Press("Canvas/Loadout/bTest");
+        // UpdateUI keeps bTest hidden, so no tap reaches it; its handler opens the trial dialog.
+        Find("Canvas/Loadout/bTest").GetComponent<Button>().onClick.Invoke();
         Press("Canvas/Shop Dialogs/WeaponTest/ShowVideoAd");
 
         Frames.RunUntil(() => PlayerPrefs.GetString("WEAPON_TEST") == "w0");

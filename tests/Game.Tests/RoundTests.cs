@@ -115,9 +115,11 @@ public class RoundTests : MatchTest
     public void TeamStrikePlayersWhoJoinOrDieMidRoundSpectateTheirTeam()
     {
         StartToMenu();
-        Lobby lobby = NewLobby(GameMode.Mode.TEAM_STRIKE, maxTime: 60, maxScore: 2);
+        Lobby lobby = NewLobby(GameMode.Mode.TEAM_STRIKE, maxTime: 60, maxScore: 4, killCam: true);
         Bot alpha = AddBot(lobby, "Alpha");
-        Server.Find(lobby.Id).RoundPause = 0.5;
+        Match match = Server.Find(lobby.Id);
+        double pause = match.RoundPause;
+        match.RoundPause = 0.5;
         // Teams by turns: Alpha and Charlie 1, Xray and Yankee 2, then the player 1.
         Bot[] bots = { alpha, AddBot(lobby, "Xray"), AddBot(lobby, "Charlie"), AddBot(lobby, "Yankee") };
         RoundStarts(1, bots);
@@ -135,9 +137,18 @@ public class RoundTests : MatchTest
         BotKills(lobby, bots[1], alpha.Id, bots[2].Id);
         Frames.RunUntil(() => Active(Overlay + "LoseTag"));
 
-        // Round 2: the player spawns, dies and watches the team again, which loses the match.
+        // Round 2: the player's kill-cam death ends the round. In real time, as on the host, the kill cam ends
+        // within the pause, so the next round's spawn shows neither the spectator nor the kill screen.
         RoundStarts(2, bots);
         Assert.False(Active("Manager/Canvas/SpectatorScreen"));
+        match.RoundPause = pause;
+        BotKills(lobby, bots[1], alpha.Id, bots[2].Id, Manager.Network().GetLocalPlayer().id);
+        Host.Commands.Wait(6f);
+        RoundStarts(3, bots);
+        Assert.False(Active("Manager/Canvas/SpectatorScreen") || Active("Manager/Canvas/KillScreen"));
+        match.RoundPause = 0.5;
+
+        // Round 3: the player dies and watches the team again, which loses the match.
         BotKills(lobby, bots[1], Manager.Network().GetLocalPlayer().id);
         Frames.RunUntil(() => Active(Spectator + "PlayerName"));
         Assert.Contains(Text(Spectator + "PlayerName"), new[] { "Alpha", "Charlie" });
@@ -169,14 +180,22 @@ public class RoundTests : MatchTest
             stick.OnPointerDown(new PointerEventData(EventSystem.current) { position = new Vector2(300f, 300f) });
         });
         stick.OnPointerUp(new PointerEventData(EventSystem.current));
-        Stage("VIEW", () =>
+        System.Action look = () =>
         {
             Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(900f, 300f), phase = TouchPhase.Began });
             Engine.Step(1f / 30f);
             Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(950f, 300f), phase = TouchPhase.Moved });
             Engine.Step(1f / 30f);
             Input.SetTouches();
-        });
+        };
+        Stage("VIEW", look);
+
+        // A death within the 1 s before the next stage keeps that stage away; the respawn shows the stage it left.
+        BotKills(lobby, bot, Manager.Network().GetLocalPlayer().id);
+        Frames.RunUntil(() => Active(Tutorial + "SPAWN"));
+        Assert.False(Active(Tutorial + "SCOPE"));
+        Host.Commands.Press("Manager/Canvas/SpawnScreen/Spawn");
+        Stage("VIEW", look);
 
         // A death hides the stage and shows the spawn prompt; the respawn shows the stage again.
         Frames.RunUntil(() => Active(Tutorial + "SCOPE"));
@@ -191,6 +210,14 @@ public class RoundTests : MatchTest
         Frames.RunUntil(() => Active(Tutorial + "COMPLETE"));
         Frames.RunUntil(() => !Active("Manager/Canvas/Tutorial"));
         Assert.Equal(-1, PlayerPrefs.GetInt("INGAME_TUTORIAL_STAGE"));
+
+        // Finished, it stays so: the next spawn shows no stage.
+        BotKills(lobby, bot, Manager.Network().GetLocalPlayer().id);
+        Frames.RunUntil(() => Active("Manager/Canvas/SpawnScreen/Spawn"));
+        Host.Commands.Press("Manager/Canvas/SpawnScreen/Spawn");
+        Frames.RunUntil(() => Manager.Network().GetLocalPlayer().gameObject);
+        Engine.Step(1f / 30f);
+        Assert.Equal((-1, false), (PlayerPrefs.GetInt("INGAME_TUTORIAL_STAGE"), Active("Manager/Canvas/Tutorial")));
     }
 
     [Fact]

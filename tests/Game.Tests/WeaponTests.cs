@@ -130,7 +130,7 @@ public class WeaponTests : MatchTest
         Walk(new Vector3(-14f, 0f, 0f));
         Assert.Equal(("1", true), (Text(hud + "ManualShoot/Grenade/Count"), Interactable(hud + "ManualShoot/Grenade")));
         Assert.False(Active("Map/Pickups/Ammo/Hover") || Active("Map/Pickups/Grenades/Hover") || Active("Map/Pickups/Health/Hover"));
-        Frames.RunUntil(() => Health(lobby, user) == 90f);
+        Frames.RunUntil(() => Health(lobby, user) == 90f && Interactable(hud + "WeaponSlots/Slot0"));
         Host.Commands.Press(hud + "WeaponSlots/Slot0");
         Frames.RunUntil(() => Active(me.name + "/Pivot/Weapons/w16"));
         Assert.Equal(("30", "/90"), (Text(hud + "Ammo/CurrentAmmo"), Text(hud + "Ammo/TotalAmmo")));
