@@ -81,11 +81,13 @@ public class DailyMissionReactivate : MonoBehaviour
         }
 
         // A failed ad reruns Show, which resets the flags and preloads again, so the dialog can
-        // retry.
+        // retry; a tap that waits for the ad still waits for the new one.
         if (failed)
         {
             failed = false;
+            bool show = adShouldShow;
             Show();
+            adShouldShow = show;
         }
     }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -42,9 +43,7 @@ public class ExtensionDetails : MonoBehaviour
             buy.SetActive(false);
             equip.SetActive(true);
 
-            // Substring match on the stored equipped list, so one name that is contained in
-            // another will also match.
-            if (PlayerPrefs.GetString("EXTENSION_"+weapon).Contains(obj.name))
+            if (PlayerPrefs.GetString("EXTENSION_"+weapon).Split(',').Contains(obj.name))
             {
                 ButtonImage(equip).color = new Color32(105, 190, 55, 255);
                 ButtonText(equip).text = SimpleLocalization.I18n.Get("button.unequip");

@@ -65,9 +65,7 @@ public class ExtensionsMenu : MonoBehaviour
 			// appears in the equipped list.
 			ext.gameObject.SetActive(!ext.name.Contains("e"));
 			
-			// This is a substring test on the whole list string, so a name that is contained in
-			// another equipped name also matches.
-			if (PlayerPrefs.GetString("EXTENSION_" + weapon.name).Contains(ext.name))
+			if (PlayerPrefs.GetString("EXTENSION_" + weapon.name).Split(',').Contains(ext.name))
 			{
 				// Equipping "e1" hides the stock "Mag" under the weapon's first child, and
 				// unequipping shows it again.

@@ -186,9 +186,7 @@ public class ExtraShopManager : MonoBehaviour
 				bBuy.SetActive(false);
 				bEquip.SetActive(true);
 
-                // This is a substring match, so an item name contained in the equipped name also
-                // shows as equipped.
-                if (PlayerPrefs.GetString(keys[objectType]).Contains(ItemName()))
+                if (PlayerPrefs.GetString(keys[objectType]).Equals(ItemName()))
                 {
                     ButtonImage(bEquip).color = new Color32(105, 190, 55, 255);
                 }
@@ -333,7 +331,9 @@ public class ExtraShopManager : MonoBehaviour
 				if (buy)
 				{
 					AnalyticsManager.Track("Buy Accessory", new Dictionary<string, object> { { "accessory", ItemName() } });
-					ServerRequest.BuyAccessory(ItemName()).Success(delegate () { UpdateDatabase(ItemName()); }).Start(this);
+					// The player may scroll on before the server answers.
+					string bought = ItemName();
+					ServerRequest.BuyAccessory(bought).Success(delegate () { UpdateDatabase(bought); }).Start(this);
 					(FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(accessory.currency, accessory.price);
 					// Ownership is set locally right away. UpdateDatabase clears it once the
 					// server confirms, then the inventory is reloaded.
@@ -364,7 +364,8 @@ public class ExtraShopManager : MonoBehaviour
 				{
 					AnalyticsManager.Track("Buy Skin", new Dictionary<string, object> { {"skin", ItemName()} });
 					// Dots in skin names are sent to the server as dashes.
-					ServerRequest.BuySkin(ItemName().Replace(".", "-")).Success(delegate () { UpdateDatabase(ItemName()); }).Start(this);
+					string bought = ItemName();
+					ServerRequest.BuySkin(bought.Replace(".", "-")).Success(delegate () { UpdateDatabase(bought); }).Start(this);
 					(FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(skin.currency, skin.price);
 					PlayerPrefs.SetInt("ACCOUNT_" + ItemName(), 1);
 					UpdateUI();

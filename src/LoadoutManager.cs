@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -142,7 +143,7 @@ public class LoadoutManager : MonoBehaviour {
             PlayerPrefs.SetInt("MAIN_WEAPON_TYPE", objectType);
 
         // Skipped while a purchase or upgrade is waiting for inventory sync, and UpdateDatabase
-        // calls Equip again after the sync.
+        // calls Equip again after the sync while the bought weapon is shown.
         if (canUpdate)
             UpdateUI();
     }
@@ -170,7 +171,7 @@ public class LoadoutManager : MonoBehaviour {
 						// part's name.
 						if (part.name [0].ToString ().Equals ("e"))
 							part.gameObject.SetActive (false);
-						if (PlayerPrefs.GetString ("EXTENSION_" + ItemName (i)).Contains (part.name)) {
+						if (PlayerPrefs.GetString ("EXTENSION_" + ItemName (i)).Split (',').Contains (part.name)) {
 							// Extension e1 replaces the default "Mag" part, so the two are never
 							// visible together.
 							if(part.name.Equals("e1") && ItemParent().transform.GetChild(i).transform.GetChild(0).Find("Mag") != null) {
@@ -219,7 +220,7 @@ public class LoadoutManager : MonoBehaviour {
 			// 500 + 200 = 700. UpgradeWeapon computes the same formula, so keep the two in step.
 			ButtonText(bUpgrade).text = (stats.price / 2 + (int) (stats.price * 0.1f * level)).ToString();
 			ButtonImage(bUpgrade).sprite = currencyIcons[stats.currency];
-			if (PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType)).Contains(ItemName()))
+			if (PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType)).Equals(ItemName()))
 				bEquipImage.color = new Color32((byte) 105, (byte) 190, (byte) 55, (byte) 255);
 			else
 				bEquipImage.color = new Color32((byte) 0, (byte) 0, (byte) 0, (byte) 90);
@@ -276,7 +277,7 @@ public class LoadoutManager : MonoBehaviour {
 				locked.SetActive(false);
 				bExtension.SetActive(false);
 				bEquipImage.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 62);
-				if (PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType)).Contains(ItemName()))
+				if (PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType)).Equals(ItemName()))
 					bEquipImage.color = new Color32((byte) 244, (byte) 67, (byte) 54, (byte) 255);
 				else
 					bEquipImage.color = new Color32((byte) 244, (byte) 67, (byte) 54, (byte) 128);
@@ -378,10 +379,12 @@ public class LoadoutManager : MonoBehaviour {
 						// Blocks UI refreshes from Equip and further upgrades until the inventory
 						// sync finishes.
 						canUpdate = false;
+                        // The player may scroll on before the server answers.
+                        string bought = ItemName();
                         // Update server
-                        ServerRequest.BuyWeapon(ItemName()).Success((string resp) => {
+                        ServerRequest.BuyWeapon(bought).Success((string resp) => {
                             // Update local
-                            UpdateDatabase(ItemName());
+                            UpdateDatabase(bought);
                         }).Start(this);
                         (FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateLocalCurrencies(weapon.currency,
                             weaponPrice);
@@ -506,8 +509,8 @@ public class LoadoutManager : MonoBehaviour {
 		MenuUtil.UpdateUserInventory(this, success => {
 			// Re-enables refreshes whether or not the reload succeeded.
 			canUpdate = true;
-			// Equip
-			if(name != null) {
+			// Equip, while the bought weapon is still the one shown
+			if(name != null && name.Equals(ItemName())) {
 				Equip();
 			}
 		});

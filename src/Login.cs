@@ -141,6 +141,10 @@ public class Login : MonoBehaviour {
 
                 if (PlayerPrefs.HasKey("LAST_USER") && !PlayerPrefs.GetString("LAST_USER").Equals(MenuUtil.UID())) {
                     PlayerPrefs.DeleteAll();
+                    // The settings went with the last user's data: they are fetched again for this one.
+                    PlayerPrefs.SetString("LAST_USER",MenuUtil.UID());
+                    GetControlling();
+                    return;
                 }
 
                 PlayerPrefs.SetString("LAST_USER",MenuUtil.UID());
@@ -177,6 +181,8 @@ public class Login : MonoBehaviour {
     }
     void OnApplicationPause(bool pause) {
         if (!pause) {
+            // The login under way stops, so only the new one counts towards the progress.
+            StopAllCoroutines();
             progress = 0f;
             GetControlling();
         }

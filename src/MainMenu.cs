@@ -69,6 +69,9 @@ public class MainMenu : MonoBehaviour {
 
     private bool setCurr0, setCurr1;
 
+    // The localization key of each info text, as the scene holds it before the first ShowInfo.
+    private Dictionary<Text, string> infoKeys = new Dictionary<Text, string>();
+
     public static int GetCurrency(int i) {
         return i == 0 ? currency0 : currency1;
     }
@@ -385,10 +388,8 @@ public class MainMenu : MonoBehaviour {
     }
 
     private IEnumerator currencyAnimation(Text text, int oldValue, int newValue, int i = 0) {
-        // The step is divided before it is multiplied, so integer division truncates it: going
-        // from 0 to 30 moves 1 per frame, and a change under 20 shows no movement until the final
-        // frame writes the exact value.
-        var diff = (newValue - oldValue) / 20 * i;
+        // Each frame moves a twentieth more of the way: going from 0 to 30 shows 1, 3, 4, 6 and so on.
+        var diff = (newValue - oldValue) * i / 20;
         text.text = (oldValue + diff).ToString();
 
         yield return new WaitForSeconds(.02f);
@@ -404,9 +405,10 @@ public class MainMenu : MonoBehaviour {
     public void ShowInfo(GameObject obj) {
         obj.SetActive(true);
         var text = obj.GetComponentInChildren<Text>();
-        // The Text's current content is used as the localization key with the exp still needed as
-        // its argument, so the key is replaced after the first call.
-        text.text = I18n.Get(text.text, userEXP.maxValue - userEXP.value);
+        // The Text's first content is the localization key, with the exp still needed as its argument.
+        if (!infoKeys.ContainsKey(text))
+            infoKeys[text] = text.text;
+        text.text = I18n.Get(infoKeys[text], userEXP.maxValue - userEXP.value);
     }
 
     public void QuickJoin() {
@@ -509,12 +511,11 @@ public class MainMenu : MonoBehaviour {
     public void OpenFacebook() {
         PlayerPrefs.SetInt("LOCAL_SOCIAL_MEDIA_FACEBOOK",
             PlayerPrefs.GetInt("SOCIAL_MEDIA_FACEBOOK"));
-        newSocialMedia[0].SetActive(false);
-        // This runs after the badge has just been hidden, so activeSelf is false here and the
-        // community badge is never cleared by this call.
+        // The community badge goes with the link's own badge.
         if (newSocialMedia[0].activeSelf) {
             newCommunity.SetActive(false);
         }
+        newSocialMedia[0].SetActive(false);
 
         Application.OpenURL("https://facebook.com/ExampleGameApp/");
     }
@@ -522,10 +523,10 @@ public class MainMenu : MonoBehaviour {
     public void OpenTwitter() {
         PlayerPrefs.SetInt("LOCAL_SOCIAL_MEDIA_TWITTER",
             PlayerPrefs.GetInt("SOCIAL_MEDIA_TWITTER"));
-        newSocialMedia[1].SetActive(false);
         if (newSocialMedia[1].activeSelf) {
             newCommunity.SetActive(false);
         }
+        newSocialMedia[1].SetActive(false);
 
         Application.OpenURL("https://twitter.com/ExampleGameApp/");
     }
@@ -533,10 +534,10 @@ public class MainMenu : MonoBehaviour {
     public void OpenInstagram() {
         PlayerPrefs.SetInt("LOCAL_SOCIAL_MEDIA_INSTAGRAM",
             PlayerPrefs.GetInt("SOCIAL_MEDIA_INSTAGRAM"));
-        newSocialMedia[2].SetActive(false);
         if (newSocialMedia[2].activeSelf) {
             newCommunity.SetActive(false);
         }
+        newSocialMedia[2].SetActive(false);
 
         Application.OpenURL("https://instagram.com/examplegame_app/");
     }
@@ -544,10 +545,10 @@ public class MainMenu : MonoBehaviour {
     public void OpenSurvey() {
         PlayerPrefs.SetInt("LOCAL_SOCIAL_MEDIA_SURVEY",
             PlayerPrefs.GetInt("SOCIAL_MEDIA_SURVEY"));
-        newSocialMedia[3].SetActive(false);
         if (newSocialMedia[3].activeSelf) {
             newCommunity.SetActive(false);
         }
+        newSocialMedia[3].SetActive(false);
 
         Application.OpenURL(PlayerPrefs.GetString("SURVEY_LINK"));
     }

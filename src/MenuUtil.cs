@@ -167,8 +167,8 @@ public class MenuUtil {
 
     public static void AddReferralReward(int exp, string reward) {
         if (_referralRewards != null) {
-            // Dictionary.Add throws if the same exp threshold is added twice.
-            _referralRewards.Add(exp, reward);
+            // The settings are loaded again on a resume or another user's sign-in.
+            _referralRewards[exp] = reward;
         }
     }
 

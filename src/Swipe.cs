@@ -9,7 +9,11 @@ public class Swipe : MonoBehaviour {
     private Vector2 secondPressPos;
     private Vector2 currentSwipe;
 
-    private float sensibility = Screen.width / 8;
+    private float sensibility;
+
+    void Awake() {
+        sensibility = Screen.width / 8;
+    }
 
     void Update() {
         if (Input.touches.Length > 0) {

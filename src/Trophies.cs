@@ -40,15 +40,20 @@ public class Trophies : MonoBehaviour
             JSONNode _json = JSON.Parse(resp);
             foreach (KeyValuePair<string, JSONNode> entry in _json.AsObject)
             {
-                // A repeated username gets a random 0–99 suffix so it fits in the dictionary; if
-                // the suffixed name is also taken, Add throws.
+                // A repeated username gets a random 0–99 suffix so it fits in the dictionary,
+                // drawn again while the suffixed name is also taken.
                 if (!values.ContainsKey(entry.Value["username"]))
                 {
                     values.Add(entry.Value["username"], entry.Value["value"].AsInt);
                 }
                 else
                 {
-                    values.Add(entry.Value["username"] + Random.Range(0, 100).ToString(), entry.Value["value"].AsInt);
+                    string name;
+                    do
+                    {
+                        name = entry.Value["username"] + Random.Range(0, 100).ToString();
+                    } while (values.ContainsKey(name));
+                    values.Add(name, entry.Value["value"].AsInt);
                 }
             }
 

@@ -101,10 +101,13 @@ public class WeaponTest : MonoBehaviour
             SDK.ShowInterstitial();
         }
 
+        // A tap that waits for the ad still waits for the one preloaded again.
         if (failed)
         {
             failed = false;
+            bool show = adShouldShow;
             Show(weaponID, loadout);
+            adShouldShow = show;
         }
     }
     

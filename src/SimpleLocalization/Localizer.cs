@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace SimpleLocalization {
     public class Localizer : MonoBehaviour {
         private static readonly Regex KEY_REGEX = new Regex("(?<!\\\\)@(?'key'[^\\(\\[\\s@]+)(?:\\((?'parameters'[^\\)]+)\\))?(?:\\[(?'func'[uUlL])\\])?");
-        private static readonly Regex PARAM_REGEX = new Regex("^(?:(?'num'\\d*(?:.\\d+)?)(?'ext'f|F)?)|(?'bool'true|false)$");
+        private static readonly Regex PARAM_REGEX = new Regex("^(?:(?'num'\\d*(?:.\\d+)?)(?'ext'f|F)?|(?'bool'true|false))$");
 
         private static List<Localizer> localizerInstances = new List<Localizer>();
 
@@ -87,7 +87,7 @@ namespace SimpleLocalization {
                 TextContainer container = textContainers[i];
 
                 // Remove container if the component has been destroyed
-                if (!container.textRef.IsAlive) {
+                if (!container.textRef.IsAlive || (container.textRef.Target as UnityEngine.Object) == null) {
                     // Decrementing i keeps the loop from skipping the container that moves into
                     // this slot.
                     textContainers.RemoveAt(i--);

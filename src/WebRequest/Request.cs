@@ -41,7 +41,8 @@ namespace WebRequest {
             string version = apiVersion == -1 ? string.Empty : string.Format("/v{0}", apiVersion);
             Request r = Request.New(this.url + version + "/" + url.TrimStart('/'), param);
             // The event is null unless Callback was called at least once before New.
-            requestCallback(r);
+            if (requestCallback != null)
+                requestCallback(r);
 
             return r;
         }
@@ -65,9 +66,9 @@ namespace WebRequest {
         public static Request New(string url, params object[] param) {
             if (param != null) {
                 for (int i = 0; i < param.Length; i++) {
-                    // Each parameter is escaped in place, then fills {0}, {1} and so on: "a b"
-                    // becomes "a%20b". A null parameter throws on ToString.
-                    param[i] = System.Uri.EscapeUriString(param[i].ToString());
+                    // Each parameter is escaped in place, then fills {0}, {1} and so on: "a b/c"
+                    // becomes "a%20b%2Fc". A null parameter throws on ToString.
+                    param[i] = System.Uri.EscapeDataString(param[i].ToString());
                 }
             }
             return new Request(string.Format(url, param));
@@ -220,6 +221,7 @@ namespace WebRequest {
             yield return wwwRequest.SendWebRequest();
 
             this.request.InvokeComplete(wwwRequest);
+            wwwRequest.Dispose();
         }
     }
 }

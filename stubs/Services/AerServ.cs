@@ -1,5 +1,6 @@
 // Stand-in for the AerServ ads SDK: an interstitial preloads at once and, when shown, reports
 // loaded, then rewarded, then closed through the game's own callback, with the SDK's event numbers.
+// A test may make the next preload fail (no ad to fill it).
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +21,7 @@ namespace AerServ
 
     public static class SDK
     {
+        private const int EventAdFailed = 0;
         private const int EventFullScreenAdDidClose = 4;
         private const int EventAdLoaded = 5;
         private const int EventAdDidReward = 8;
@@ -27,6 +29,8 @@ namespace AerServ
         public static string AppId;
         /// <summary>Placements shown so far, oldest first.</summary>
         public static List<string> ShownPlacements = new List<string>();
+        /// <summary>Set by a test: the next preload reports failed instead of loaded.</summary>
+        public static bool FailNextPreload;
 
         private static string loadedPlacement;
         private static OnAerServEvent loadedListener;
@@ -38,6 +42,12 @@ namespace AerServ
 
         public static void PreloadInterstitial(string placementId, OnAerServEvent listener, Dictionary<string, object> parameters)
         {
+            if (FailNextPreload)
+            {
+                FailNextPreload = false;
+                listener?.Invoke(EventAdFailed, placementId);
+                return;
+            }
             loadedPlacement = placementId;
             loadedListener = listener;
             listener?.Invoke(EventAdLoaded, placementId);

@@ -69,6 +69,11 @@ namespace UnityEngine.Networking
             headers[name] = value;
         }
 
+        public void Dispose()
+        {
+            // The response is read in full and nothing native is held.
+        }
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             Task.Run(Send);

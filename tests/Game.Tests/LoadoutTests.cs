@@ -95,6 +95,27 @@ public class LoadoutTests : GameTest
     }
 
     [Fact]
+    public void ScrollingOnBeforeThePurchaseIsConfirmedEquipsNoOtherWeapon()
+    {
+        Account.Exp = 50;
+        PlayerPrefs.SetInt("PLAYER_LEVEL", 2);
+        Account.Currencies[0] = 2000;
+        Account.Items["w1"] = 1;
+        OpenShop("Shops/bLoadout");
+        SwipeTo(1);
+        Press("Canvas/Loadout/bBuy");
+        ConfirmBuy("1500");
+        // The next item, in the same frame: the server has not answered yet.
+        Host.Commands.Call("Canvas/Loadout", "ChangeObject", "1");
+        Assert.Equal(ObjectNames.Get("w1"), Text("Canvas/Loadout/Info/tvName"));
+
+        Frames.RunUntil(() => Account.Count("w0") == 1 && PlayerPrefs.GetInt("ACCOUNT_w0") == 1);
+        Engine.RunFrames(5);
+        Assert.Equal(1, PlayerPrefs.GetInt("ACCOUNT_w1"));
+        Assert.Equal("w16", PlayerPrefs.GetString("MAIN_WEAPON"));
+    }
+
+    [Fact]
     public void AnUpgradeCostsHalfThePricePlusATenthPerLevelUpToLevelFive()
     {
         Account.Items["w16"] = 3;
@@ -160,6 +181,14 @@ public class LoadoutTests : GameTest
         Assert.False(Active("Canvas/Loadout/locked"));
         Assert.Equal("LEVEL 1", Text("Canvas/Loadout/Info/tvLevel"));
         Assert.Equal(0, Account.Count("w0"));
+
+        // The next trial: its ad fails to load and the tap waits for the one loaded again.
+        SwipeTo(1);
+        AerServ.SDK.FailNextPreload = true;
+        Find("Canvas/Loadout/bTest").GetComponent<Button>().onClick.Invoke();
+        Press("Canvas/Shop Dialogs/WeaponTest/ShowVideoAd");
+        Frames.RunUntil(() => PlayerPrefs.GetString("WEAPON_TEST") == "w1");
+        Assert.False(Find("Canvas").GetComponent<MainMenu>().loading.activeSelf);
     }
 
     [Fact]

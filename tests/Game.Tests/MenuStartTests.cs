@@ -2,6 +2,7 @@ using System.Linq;
 using SimpleLocalization;
 using TheNextFlow.UnityPlugins;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class MenuStartTests : GameTest
@@ -9,6 +10,9 @@ public class MenuStartTests : GameTest
     [Fact]
     public void SplashSignsInLoadsSettingsContentAndInventoryThenTheMenu()
     {
+        // Another account signed in last on this device: its data goes, the settings are loaded for this one.
+        PlayerPrefs.SetString("LAST_USER", "another-user");
+        PlayerPrefs.SetInt("ACCOUNT_w5", 1);
         StartToMenu();
 
         Assert.Equal(userName, Account.Name);
@@ -19,6 +23,20 @@ public class MenuStartTests : GameTest
         Assert.Equal(Account.Items["w16"], PlayerPrefs.GetInt("ACCOUNT_w16"));
         Assert.Equal(Account.Grenades, PlayerPrefs.GetInt("GRENADE_COUNT"));
         Assert.Equal("w16", PlayerPrefs.GetString("MAIN_WEAPON"));
+        Assert.False(PlayerPrefs.HasKey("ACCOUNT_w5"));
+        Assert.Equal(user, PlayerPrefs.GetString("LAST_USER"));
+    }
+
+    [Fact]
+    public void RequestsWithoutFactoryCallbacksSendEachParameterAsOnePathSegment()
+    {
+        Account.Currencies[0] = 5000;
+        StartToMenu();
+        bool refused = false;
+        WebRequest.RequestFactory.Create(Backend.ApiUrl).Version(3).New("buy/unlock/{0}", "w0#1").Header("X-User-Id", user)
+            .Error(() => refused = true).Start(Host.Commands.Find("Canvas").GetComponent<MainMenu>());
+        Frames.RunUntil(() => refused);
+        Assert.Equal(0, Account.Count("w0"));
     }
 
     [Fact]
@@ -78,8 +96,14 @@ public class MenuStartTests : GameTest
     {
         Account.Banned = true;
         StartGame();
+        // The app comes back to the front while the splash loads: the login starts over, once.
+        Engine.Step(1f / 30f);
+        Host.Commands.Call("Canvas", "OnApplicationPause", "false");
 
         Frames.RunUntil(() => MobileNativePopups.Pending.Count == 1);
+        Host.Commands.Wait(0.5f);
+        Assert.Single(MobileNativePopups.Pending);
+        Assert.Equal("Login", ActiveScene);
         Assert.Equal(I18n.Get("dialog.banned.header"), MobileNativePopups.Pending[0].title);
         MobileNativePopups.Press(0);
         Frames.RunUntil(() => MobileNativePopups.Pending.Count == 1);
@@ -112,6 +136,28 @@ public class MenuStartTests : GameTest
         Host.Commands.Call("Canvas", "UpdateMenuHeader");
         Engine.RunFrames(30);
         Assert.False(Host.Commands.Find("Canvas/Dialogs/LevelUp").activeSelf);
+
+        // The info on the exp still needed, shown again after more exp.
+        Host.Commands.Press("Canvas/Header/Level/ShowInfo");
+        Assert.Equal(I18n.Get("menu.header.level.info", 95), Text("Canvas/Header/Level/Info/Text"));
+        Host.Commands.Press("Canvas/Header/Level/Info/HideInfo");
+        Account.Exp += 10;
+        Host.Commands.Call("Canvas", "UpdateMenuHeader");
+        Frames.RunUntil(() => bar.value == 15f);
+        Host.Commands.Press("Canvas/Header/Level/ShowInfo");
+        Assert.Equal(I18n.Get("menu.header.level.info", 85), Text("Canvas/Header/Level/Info/Text"));
+    }
+
+    [Fact]
+    public void TranslatedTextsTakeNumberAndTrueOrFalseParameters()
+    {
+        StartToMenu();
+        Text text = Host.Commands.Find("Canvas/Main/Play/teamstrikeLock/Text").GetComponent<Text>();
+        text.text = "@menu.loadout.needed_level(3) @menu.loadout.needed_level(true)";
+        Host.Commands.Find("Canvas").GetComponent<Localizer>().AddText(new Localizer.TextReference { text = text });
+
+        I18n.LoadTranslation("Locale/en_US");
+        Assert.Equal(I18n.Get("menu.loadout.needed_level", 3) + " " + I18n.Get("menu.loadout.needed_level", true), text.text);
     }
 
     [Fact]
