@@ -24,7 +24,7 @@ public class FreeForAll : GameMode
     {
         NetPlayer own = Manager.Network().GetLocalPlayer();
         // The local player is excluded, so scores 10 (self), 7 and 3 compare 10 against 7.
-        NetPlayer best = scoreboard.Where(p => p.id != own.id).OrderByDescending(p => p.points.score).FirstOrDefault();
+        NetPlayer best = scoreboard.Where(p => own == null || p.id != own.id).OrderByDescending(p => p.points.score).FirstOrDefault();
 
         ownScore  = own != null ? own.points.score : 0;
         bestScore = best != null ? best.points.score : 0;

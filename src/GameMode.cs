@@ -68,7 +68,7 @@ public class GameMode
     public static GameMode.Mode Random()
     {
         GameMode.Mode[] values = (GameMode.Mode[])System.Enum.GetValues(typeof(GameMode.Mode));
-        return values[UnityEngine.Random.Range(0, values.Length - 1)];
+        return values[UnityEngine.Random.Range(0, values.Length)];
     }
 
     public virtual void Deserialize(BinaryReader reader)
@@ -100,7 +100,7 @@ public class GameMode
 
     /// <summary>
     /// Picks at random among allowed points with the fewest enemies nearby, e.g. counts 0, 0, 2
-    /// choose between the two zeros. Returns null when the map has no spawn points.
+    /// choose between the two zeros. Returns null when no spawn point allows the player.
     /// </summary>
     public virtual SpawnPoint GetSpawnPointForPlayer(NetPlayer player)
     {
@@ -118,7 +118,7 @@ public class GameMode
 
             List<SpawnPoint> pointsFiltered = new List<SpawnPoint>();
             pointsFiltered.AddRange(points.Where(item => item.Value == points.First().Value).Select(pair => pair.Key));
-            return pointsFiltered[UnityEngine.Random.Range(0, pointsFiltered.Count)];
+            return pointsFiltered.Count > 0 ? pointsFiltered[UnityEngine.Random.Range(0, pointsFiltered.Count)] : null;
         }
 
         return null;

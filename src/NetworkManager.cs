@@ -262,8 +262,8 @@ public class NetworkManager : MonoBehaviour
     private void HandlePlayerJoin(byte[] packet)
     {
         // Fixed fields take 24 bytes (19 before the name length, 2 for it, 3 after). The UTF-8
-        // name fills the rest, so a join is only read at 27 bytes or more.
-        if (packet.Length < 27)
+        // name fills the rest, so a join is only read at 24 bytes or more.
+        if (packet.Length < 24)
         {
             return;
         }
@@ -553,8 +553,7 @@ public class NetworkManager : MonoBehaviour
             return;
         }
         NetPlayer player = GetPlayer(packet[1]);
-        // RPCs for players without a spawned object are dropped.
-        if (player == null || !player.gameObject)
+        if (player == null)
         {
             return;
         }
@@ -562,7 +561,8 @@ public class NetworkManager : MonoBehaviour
         byte[] data = packet.Skip(3).ToArray();
         UnityThread.Invoke(() =>
         {
-            if (player.netIdentity)
+            // RPCs for players without a spawned object are dropped.
+            if (player.gameObject && player.netIdentity)
             {
                 // An empty payload is passed as null.
                 player.netIdentity.HandleRpc(rpcId, data.Length > 0 ? data : null);
@@ -634,13 +634,13 @@ public class NetworkManager : MonoBehaviour
 
     private void OnPlayersChange()
     {
-        lock (playersMutex)
+        UnityThread.Invoke(() =>
         {
-            UnityThread.Invoke(() =>
+            lock (playersMutex)
             {
                 Manager.Game().UpdateScoreboard(players.Values.ToList());
-            });
-        }
+            }
+        });
     }
 
     public Connection GetServer()

@@ -226,7 +226,8 @@ public class OverlayScreen : MonoBehaviour
 
     public void AddFeed(NetPlayer target, NetPlayer killer, byte weapon, bool headshot)
     {
-        if (target == null)
+        // Only a suicide or a kill with a known killer gets an entry.
+        if (target == null || (killer == null && weapon != byte.MaxValue))
             return;
 
         KillfeedItem killfeedItem = this.CreateFeed();

@@ -31,6 +31,12 @@ public class SpectatorScreen : MonoBehaviour {
 	}
 
 	public void Hide() {
+		if (selectedPlayer != -1) {
+			// The watched player gets its remote view back; the scene camera stays as it was.
+			bool sceneCamera = Manager.UI().sceneCamera.activeSelf;
+			ConfigurePlayer(playersInTeam[selectedPlayer].GetPlayer(), false);
+			Manager.UI().sceneCamera.SetActive(sceneCamera);
+		}
 		gameObject.SetActive(false);
 
 		playersInTeam = null;

@@ -21,6 +21,8 @@ public class FightTests : MatchTest
         Assert.False(Active("Manager/Canvas/SpawnScreen"));
         Assert.Equal(2, me.team);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<SpawnPoint>(), p => p.team == 2 && Vector3.Distance(p.GetPosition(), body.position) < 0.2f);
+        // A team that no spawn point allows gets none.
+        Assert.Null(Manager.GameMode().GetSpawnPointForPlayer(new NetPlayer { team = 3 }));
 
         // The bot's object follows the states the bot sends.
         Transform other = SpawnBot(bot, new Vector3(-20f, 0f, 5f));
@@ -209,14 +211,17 @@ public class FightTests : MatchTest
         return me.gameObject.transform;
     }
 
-    /// <summary>The bot spawns and moves to the position; runs until its object is there.</summary>
+    /// <summary>The bot spawns and moves to the position as soon as it is created, before the game has run a frame
+    /// to make its object; runs until its object is there.</summary>
     private static Transform SpawnBot(Bot bot, Vector3 position)
     {
+        int created = bot.Received(NetworkManager.PacketId.CREATE).Count(p => p[1] == bot.Id);
         bot.Send((byte)NetworkManager.PacketId.PLAYER_SPAWN);
         NetPlayer other = Manager.Network().GetPlayer(bot.Id);
-        Frames.RunUntil(() => other.gameObject);
+        System.Threading.SpinWait.SpinUntil(() => bot.Received(NetworkManager.PacketId.CREATE).Count(p => p[1] == bot.Id) > created, 5000);
         Place(bot, position);
-        Frames.RunUntil(() => other.gameObject.transform.position == position);
+        System.Threading.Thread.Sleep(300);
+        Frames.RunUntil(() => other.gameObject && other.gameObject.transform.position == position);
         return other.gameObject.transform;
     }
 

@@ -6,6 +6,12 @@ using Xunit;
 public class MatchTests : MatchTest
 {
     [Fact]
+    public void ARandomGameModeCanBeEachMode()
+    {
+        Assert.Equal(3, Enumerable.Range(0, 200).Select(i => GameMode.Random()).Distinct().Count());
+    }
+
+    [Fact]
     public void QuickMatchJoinsTheBusiestJoinableTeamStrikeLobbyWithTheSavedLoadout()
     {
         StartToMenu();

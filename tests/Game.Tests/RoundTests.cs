@@ -132,6 +132,11 @@ public class RoundTests : MatchTest
         Assert.Equal(first == "Alpha" ? "Charlie" : "Alpha", Text(Spectator + "PlayerName"));
         Host.Commands.Press(Spectator + "Previous");
         Assert.Equal(first, Text(Spectator + "PlayerName"));
+        // Hidden (as the player's own spawn does), the screen gives the watched teammate its remote view back.
+        Player watched = Manager.Game().GetScoreboard().Find(p => p.name == first).GetPlayer();
+        Manager.UI().spectatorScreen.Hide();
+        Assert.False(watched.isSpectated || watched.mainCamera.gameObject.activeSelf);
+        Manager.UI().spectatorScreen.Show();
 
         // Xray shoots team 1: the round is lost.
         BotKills(lobby, bots[1], alpha.Id, bots[2].Id);
