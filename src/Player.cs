@@ -78,10 +78,10 @@ public class Player : NetBehaviour
         regenerateHealth = Manager.GameMode().settings.regenerateHealth;
 
         speedAccessoryMultiplier = 1 + StatsUtil.GetAccessory(0);   // Speed
-        // Accuracy subtracts, so a 0.1 accessory value gives a 0.9 multiplier. The speed and
-        // reload accessories add.
+        // Accuracy and reload subtract, so a 0.1 accessory value gives a 0.9 multiplier. The speed
+        // accessory adds.
         accuracyAccessoryMultiplier = 1 - StatsUtil.GetAccessory(1);// Accuracy
-        reloadAccessoryMultiplier = 1 + StatsUtil.GetAccessory(4);  // Reload
+        reloadAccessoryMultiplier = 1 - StatsUtil.GetAccessory(4);  // Reload
 
         // A 0.2 accessory value cuts the heal delay by 20 percent.
         healDelay *= 1 - StatsUtil.GetAccessory(2);                 // Health Delay
@@ -151,8 +151,8 @@ public class Player : NetBehaviour
             }
         }
 
-        // Runs on every client for every player, each frame, until the object is destroyed.
-        if (transform.position.y <= OUT_OF_MAP_Y)
+        // Runs for the local player only, each frame, until the object is destroyed.
+        if (isLocalPlayer && transform.position.y <= OUT_OF_MAP_Y)
         {
             netIdentity.connection.SendReliable(new byte[] { 7, SUICIDE_DEATH, 0, 0});
         }

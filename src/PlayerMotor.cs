@@ -112,9 +112,9 @@ public class PlayerMotor : PlayerPart
 
     private void OnCollisionEnter(Collision collision)
     {
-        // ignoreLadders blocks counting new ladder contacts after a jump off a ladder. Exits still
-        // decrease the count, so it can drop below zero.
-        if (collision.gameObject.tag == LADDER && !ignoreLadders)
+        // Every ladder contact is counted, as every exit decreases the count; after a jump off a
+        // ladder, ignoreLadders keeps IsOnLadder false, so a new contact does not climb.
+        if (collision.gameObject.tag == LADDER)
         {
             ladderCollisionCount++;
             if(IsOnLadder())

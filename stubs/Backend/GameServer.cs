@@ -411,9 +411,8 @@ namespace Backend
                     }
                     break;
                 case PacketId.PLAYER_DIE:
-                    // Every client sends the fall death while any player's copy is below the map, so it only
-                    // counts for the sender when no one else is falling or the sender is.
-                    if (player.Alive && (player.Y < FallY || !match.players.Exists(p => p != player && p.Y < FallY)))
+                    // The sender's own fall death (Player sends it for the local player only)
+                    if (player.Alive)
                     {
                         Kill(match, player, player, NoWeapon, false, data.Length > 1 ? data[1] : (byte)0);
                     }

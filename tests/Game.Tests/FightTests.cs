@@ -26,6 +26,11 @@ public class FightTests : MatchTest
         Transform other = SpawnBot(bot, new Vector3(-20f, 0f, 5f));
         Place(bot, new Vector3(-18f, 0f, 6f));
         Frames.RunUntil(() => other.position == new Vector3(-18f, 0f, 6f));
+        // The bot falls out of the map: its fall death is its own client's to send, not this one's.
+        Place(bot, new Vector3(-18f, -60f, 6f));
+        Frames.RunUntil(() => other.position.y < -50f);
+        Run(0.5f);
+        Assert.True(Me(lobby).Alive);
 
         // The joystick pushed up walks forward; the touch look turns the body.
         Vector3 start = body.position, forward = body.forward;
@@ -40,6 +45,19 @@ public class FightTests : MatchTest
         Frames.RunUntil(() => body.position.y > 1f);
         Frames.RunUntil(() => body.position.y < 0.05f);
         Frames.RunUntil(() => bot.Received(NetworkManager.PacketId.RPC).Any(p => p[1] == me.id && p[2] == Ids.RPC_ANIMATION_JUMP));
+
+        // A jump off the ladder, a second ladder collider over it touched on the way down, then both left.
+        body.position = new Vector3(18f, 0f, 14.5f);
+        Stick(body, body.forward);
+        Frames.RunUntil(() => body.position.y > 1f);
+        Host.Commands.Press(body.name + "/HUD/Jump");
+        Engine.Step(1f / 30f);
+        GameObject second = UnityEngine.Object.Instantiate(GameObject.Find("Map/Ladder"));
+        Run(0.2f);
+        Stick(body, Vector3.zero);
+        body.position = new Vector3(18f, 0f, 10f);
+        Run(0.2f);
+        UnityEngine.Object.Destroy(second);
 
         // Facing the ladder, pushing forward climbs it, up onto the tower.
         body.position = new Vector3(18f, 0f, 14.5f);
