@@ -153,6 +153,25 @@ public class FightTests : MatchTest
     }
 
     [Fact]
+    public void TheAmmoBeltAccessoryShortensTheReload()
+    {
+        StartToMenu();
+        PlayerPrefs.SetInt("SETTINGS_MANUAL_SHOOT", 1);
+        PlayerPrefs.SetString("ACCESSORY", "a4");
+        Lobby lobby = NewLobby(GameMode.Mode.FREE_FOR_ALL);
+        Join(lobby);
+        WaitForSync();
+        string hud = Spawn().name + "/HUD/";
+        Host.Commands.Press(hud + "ManualShoot/Shoot");
+        Run(0.5f);
+        Frames.RunUntil(() => Time.time > 2f);
+        // Its value 0.15 takes 15 % off the rifle's 2 s reload.
+        Host.Commands.Press(hud + "ManualShoot/Reload");
+        Run(1.75f);
+        Assert.Equal("30", Text(hud + "Ammo/CurrentAmmo"));
+    }
+
+    [Fact]
     public void HitsFromTheBotShowAndHealThenItsKillShowsTheKillerAndTheKillCamBeforeTheRespawn()
     {
         StartToMenu();
