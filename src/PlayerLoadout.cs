@@ -175,15 +175,15 @@ public class PlayerLoadout : PlayerPart
     public void ChangeWeapon(Int32 slot, bool force=false, bool animate = true)
     {
         // The sound, the events and the network send all run only when the slot changes or the
-        // call is forced.
-        if (this.currentWeapon != slot || force)
+        // call is forced, and only for a slot that holds a weapon.
+        if ((this.currentWeapon != slot || force) && weapons[slot] != null)
         {
             this.weaponChangeSound.Play();
             // Read before the change; during startup GetCurrentWeapon returns null, so nothing is
             // hidden afterwards.
             this.oldWeapon = GetCurrentWeapon();
-            // A null entry for an empty special slot would reach the events and PostChangeWeapon
-            // as null.
+            // An empty special slot (a null entry) never gets here, so the events and
+            // PostChangeWeapon get a weapon.
             Weapon newWeapon = weapons[slot];
 
             // SendMessage reaches every component on this object, so all PlayerPart subclasses get

@@ -150,6 +150,13 @@ public class FightTests : MatchTest
         byte me = Manager.Network().GetLocalPlayer().id;
         Frames.RunUntil(() => bot.Received(NetworkManager.PacketId.RPC).Any(p => p.SequenceEqual(new byte[] { 13, me, Ids.RPC_CHANGE_WEAPON, 1 })));
         Assert.Equal(1, Me(lobby).Weapon);
+
+        // The bot, with no special weapon, picks its empty slot 2: its body here keeps its rifle.
+        Transform other = SpawnBot(bot, body.position + body.right * 5f);
+        bot.Send(4, 2);
+        Place(bot, body.position + body.right * 6f);
+        Frames.RunUntil(() => other.position == body.position + body.right * 6f);
+        Assert.Equal((int)Weapon.Type.ASSAULT_RIFLE_01, other.GetComponent<PlayerAnimator>().animator.GetInteger("WeaponType_int"));
     }
 
     [Fact]
