@@ -47,8 +47,8 @@ public class FlameThrowerCollider : MonoBehaviour {
 
             var target = other.transform.root.GetComponent<Player>();
 
-            // Target should not already have been hit recently
-            if (timeoutPlayers.Contains(target.GetId()))
+            // Target should be a player and not already have been hit recently
+            if (target == null || timeoutPlayers.Contains(target.GetId()))
                 return;
 
             // Check if there is a free line of sight to the target

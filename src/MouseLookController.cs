@@ -131,8 +131,8 @@ public class MouseLookController : MonoBehaviour
 
         // Together with the 20 checks below this keeps a 20 pixel margin on each edge, so players
         // near the screen border are ignored.
-        float screenWidth  = Screen.width - 40;
-        float screenHeight = Screen.height - 40;
+        float screenWidth  = Screen.width - 20;
+        float screenHeight = Screen.height - 20;
 
         foreach (Player interestingPlayer in _interestingPlayers)
         {

@@ -28,6 +28,7 @@ public class PlayerAnimator : PlayerPart
     private PlayerLoadout playerLoadout;
     private Weapon nextWeapon;
     private Vector3 origHeadPos;
+    private Coroutine scopeTriggerReset;
 
     public override void Awake()
     {
@@ -314,7 +315,8 @@ public class PlayerAnimator : PlayerPart
             {
                 // Cancels a pending delayed reset so it cannot clear the scope trigger that is set
                 // just below.
-                StopCoroutine("DelayWeaponTriggerReset");
+                if (scopeTriggerReset != null)
+                    StopCoroutine(scopeTriggerReset);
                 scopeAnimator.SetTrigger(PARAM_IS_SHOOTING);
             }
             SendRpc(RpcStartShoot);
@@ -328,10 +330,11 @@ public class PlayerAnimator : PlayerPart
         {
             if (player.isScoping)
             {
-                StopCoroutine("DelayWeaponTriggerReset");
+                if (scopeTriggerReset != null)
+                    StopCoroutine(scopeTriggerReset);
                 // The scope shooting trigger is cleared after 0.2 s so the scope animation can
                 // finish its last shot.
-                StartCoroutine(DelayWeaponTriggerReset(0.2f, PARAM_IS_SHOOTING));
+                scopeTriggerReset = StartCoroutine(DelayWeaponTriggerReset(0.2f, PARAM_IS_SHOOTING));
             }
             SendRpc(RpcStopShoot);
         }

@@ -272,8 +272,8 @@ public class PlayerShootLogic : PlayerPart
             {
                 if (hit != Vector3.zero)
                 {
-                    // Point the muzzle up to the hit location
-                    root.rotation = Quaternion.LookRotation(hit - position);
+                    // Point the particles up to the hit location
+                    rotation = Quaternion.LookRotation(hit - position);
                 }
 
                 // Play the shoot particles

@@ -186,13 +186,15 @@ public class PlayerUI : PlayerPart
         // Crosshair spread scales with screen width against a 1920 px reference, plus a 20 px
         // base. Example: on a 960 px wide screen with accuracy 40, 0.5 * 40 + 20 = 40 px before
         // the player multiplier.
-        float crosshairDist = Screen.width / 1920.0f * activeWeapon.stats.accuracy + 20f;
-        crosshairDist *= player.GetAccuracyMultiplier(activeWeapon);
+        if (activeWeapon != null) {
+            float crosshairDist = Screen.width / 1920.0f * activeWeapon.stats.accuracy + 20f;
+            crosshairDist *= player.GetAccuracyMultiplier(activeWeapon);
 
-        this.crosshairParts[0].transform.localPosition = new Vector2(0, crosshairDist);
-        this.crosshairParts[1].transform.localPosition = new Vector2(crosshairDist, 0);
-        this.crosshairParts[2].transform.localPosition = new Vector2(0, -crosshairDist);
-        this.crosshairParts[3].transform.localPosition = new Vector2(-crosshairDist, 0);
+            this.crosshairParts[0].transform.localPosition = new Vector2(0, crosshairDist);
+            this.crosshairParts[1].transform.localPosition = new Vector2(crosshairDist, 0);
+            this.crosshairParts[2].transform.localPosition = new Vector2(0, -crosshairDist);
+            this.crosshairParts[3].transform.localPosition = new Vector2(-crosshairDist, 0);
+        }
 
         Color c = Color.white;
         if (activeWeapon != null) {
