@@ -78,10 +78,10 @@ public class Player : NetBehaviour
         regenerateHealth = Manager.GameMode().settings.regenerateHealth;
 
         speedAccessoryMultiplier = 1 + StatsUtil.GetAccessory(0);   // Speed
-        // Accuracy subtracts, so a 0.1 accessory value gives a 0.9 multiplier. The speed and
-        // reload accessories add.
+        // Accuracy and reload subtract, so a 0.1 accessory value gives a 0.9 multiplier. The speed
+        // accessory adds.
         accuracyAccessoryMultiplier = 1 - StatsUtil.GetAccessory(1);// Accuracy
-        reloadAccessoryMultiplier = 1 + StatsUtil.GetAccessory(4);  // Reload
+        reloadAccessoryMultiplier = 1 - StatsUtil.GetAccessory(4);  // Reload
 
         // A 0.2 accessory value cuts the heal delay by 20 percent.
         healDelay *= 1 - StatsUtil.GetAccessory(2);                 // Health Delay
@@ -151,8 +151,8 @@ public class Player : NetBehaviour
             }
         }
 
-        // Runs on every client for every player, each frame, until the object is destroyed.
-        if (transform.position.y <= OUT_OF_MAP_Y)
+        // Runs for the local player only, each frame, until the object is destroyed.
+        if (isLocalPlayer && transform.position.y <= OUT_OF_MAP_Y)
         {
             netIdentity.connection.SendReliable(new byte[] { 7, SUICIDE_DEATH, 0, 0});
         }
@@ -346,16 +346,16 @@ public class Player : NetBehaviour
             return;
         }
         
-        byte killer = data[0];
-        byte victim = data[1];
+        byte victim = data[0];
+        byte killer = data[1];
         byte weaponId = data[2];
         // data[3] is not read. Byte 4 equal to 1 marks a headshot.
         bool isHeadshot = data[4] == 1;
 
         NetPlayer localPlayer = Manager.Network().GetLocalPlayer();
 
-        // The stat and kill confirmation fire when the local player's id equals the victim byte.
-        if (localPlayer != null && localPlayer.id == victim)
+        // The stat and kill confirmation fire when the local player's id equals the killer byte.
+        if (localPlayer != null && localPlayer.id == killer)
         {
             PlayerStats.KillWith("w" + weaponId);
 
@@ -365,7 +365,7 @@ public class Player : NetBehaviour
             }
         }
 
-        Manager.UI().overlayScreen.AddFeed(Manager.Network().GetPlayer(killer), Manager.Network().GetPlayer(victim), weaponId, isHeadshot);
+        Manager.UI().overlayScreen.AddFeed(Manager.Network().GetPlayer(victim), Manager.Network().GetPlayer(killer), weaponId, isHeadshot);
     }
 
     public byte GetId()

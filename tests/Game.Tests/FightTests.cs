@@ -28,6 +28,11 @@ public class FightTests : MatchTest
         Transform other = SpawnBot(bot, new Vector3(-20f, 0f, 5f));
         Place(bot, new Vector3(-18f, 0f, 6f));
         Frames.RunUntil(() => other.position == new Vector3(-18f, 0f, 6f));
+        // The bot falls out of the map: its fall death is its own client's to send, not this one's.
+        Place(bot, new Vector3(-18f, -60f, 6f));
+        Frames.RunUntil(() => other.position.y < -50f);
+        Run(0.5f);
+        Assert.True(Me(lobby).Alive);
 
         // The joystick pushed up walks forward; the touch look turns the body.
         Vector3 start = body.position, forward = body.forward;
@@ -42,6 +47,19 @@ public class FightTests : MatchTest
         Frames.RunUntil(() => body.position.y > 1f);
         Frames.RunUntil(() => body.position.y < 0.05f);
         Frames.RunUntil(() => bot.Received(NetworkManager.PacketId.RPC).Any(p => p[1] == me.id && p[2] == Ids.RPC_ANIMATION_JUMP));
+
+        // A jump off the ladder, a second ladder collider over it touched on the way down, then both left.
+        body.position = new Vector3(18f, 0f, 14.5f);
+        Stick(body, body.forward);
+        Frames.RunUntil(() => body.position.y > 1f);
+        Host.Commands.Press(body.name + "/HUD/Jump");
+        Engine.Step(1f / 30f);
+        GameObject second = UnityEngine.Object.Instantiate(GameObject.Find("Map/Ladder"));
+        Run(0.2f);
+        Stick(body, Vector3.zero);
+        body.position = new Vector3(18f, 0f, 10f);
+        Run(0.2f);
+        UnityEngine.Object.Destroy(second);
 
         // Facing the ladder, pushing forward climbs it, up onto the tower.
         body.position = new Vector3(18f, 0f, 14.5f);
@@ -134,6 +152,32 @@ public class FightTests : MatchTest
         byte me = Manager.Network().GetLocalPlayer().id;
         Frames.RunUntil(() => bot.Received(NetworkManager.PacketId.RPC).Any(p => p.SequenceEqual(new byte[] { 13, me, Ids.RPC_CHANGE_WEAPON, 1 })));
         Assert.Equal(1, Me(lobby).Weapon);
+
+        // The bot, with no special weapon, picks its empty slot 2: its body here keeps its rifle.
+        Transform other = SpawnBot(bot, body.position + body.right * 5f);
+        bot.Send(4, 2);
+        Place(bot, body.position + body.right * 6f);
+        Frames.RunUntil(() => other.position == body.position + body.right * 6f);
+        Assert.Equal((int)Weapon.Type.ASSAULT_RIFLE_01, other.GetComponent<PlayerAnimator>().animator.GetInteger("WeaponType_int"));
+    }
+
+    [Fact]
+    public void TheAmmoBeltAccessoryShortensTheReload()
+    {
+        StartToMenu();
+        PlayerPrefs.SetInt("SETTINGS_MANUAL_SHOOT", 1);
+        PlayerPrefs.SetString("ACCESSORY", "a4");
+        Lobby lobby = NewLobby(GameMode.Mode.FREE_FOR_ALL);
+        Join(lobby);
+        WaitForSync();
+        string hud = Spawn().name + "/HUD/";
+        Host.Commands.Press(hud + "ManualShoot/Shoot");
+        Run(0.5f);
+        Frames.RunUntil(() => Time.time > 2f);
+        // Its value 0.15 takes 15 % off the rifle's 2 s reload.
+        Host.Commands.Press(hud + "ManualShoot/Reload");
+        Run(1.75f);
+        Assert.Equal("30", Text(hud + "Ammo/CurrentAmmo"));
     }
 
     [Fact]
