@@ -141,8 +141,8 @@ public class Login : MonoBehaviour {
 
                 if (PlayerPrefs.HasKey("LAST_USER") && !PlayerPrefs.GetString("LAST_USER").Equals(MenuUtil.UID())) {
                     PlayerPrefs.DeleteAll();
-                    // The settings went with the last user's data: they are fetched again for this one.
-                    PlayerPrefs.SetString("LAST_USER",MenuUtil.UID());
+                    // The settings went with the last user's data: they are fetched again for this one,
+                    // and with no LAST_USER left the next pass stores this user's below.
                     GetControlling();
                     return;
                 }
