@@ -55,6 +55,8 @@ public class RoundTests : MatchTest
     public void TeamStrikeWaitsForBothTeamsThenPlaysRoundsUntilTheRoundLimit()
     {
         StartToMenu();
+        // No automatic fire: a bot spawned in view would be shot and round 2 would not be a draw.
+        PlayerPrefs.SetInt("SETTINGS_MANUAL_SHOOT", 1);
         Lobby lobby = NewLobby(GameMode.Mode.TEAM_STRIKE, maxTime: 60, maxScore: 3);
         Join(lobby);
         WaitForSync();
