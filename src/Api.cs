@@ -53,9 +53,9 @@ public class Api {
 					if (mode != null && (byte) mode != l["mode"].AsInt) {
 						continue; // filter by game mode
 					}
-					// Without a mode filter, lobbies with mode 2 are left out; asking for that
+					// Without a mode filter, Team Strike lobbies are left out; asking for that
 					// mode explicitly still returns them.
-					if (mode == null && l["mode"].AsInt == 2) {
+					if (mode == null && l["mode"].AsInt == (byte) GameMode.Mode.TEAM_STRIKE) {
 						continue; // ignore hidden modes
 					}
 					var server = new GameServer();

@@ -67,12 +67,12 @@ public class FlameThrowerCollider : MonoBehaviour {
 
                 // Send target to server for verification
                 shooter.netIdentity.connection.SendReliable(NetUtil.QuickWrite(w => {
-                    w.Write((byte) 8);
+                    w.Write((byte) NetCmd.Hit);
                     w.Write(target.GetId());
                     // The weapon id is sent as the number after its first character, so ids must
                     // be one letter followed by 0 to 255.
                     w.Write(byte.Parse(weapon.stats.id.Substring(1)));
-                    w.Write((byte) 0); // no headshot
+                    w.Write((byte) DamageType.Normal); // no headshot
                     w.Write(1f); // no reduction
                     NetUtil.Write(w, shooter.transform.position);
                 }));

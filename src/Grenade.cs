@@ -106,10 +106,10 @@ public abstract class Grenade : MonoBehaviour {
                     float dmgMul = Mathf.Max(distance <= stats.maxRange * decreaseOverRange ? 1 : 1 - (distance - stats.maxRange * decreaseOverRange) / (stats.maxRange * (1 - decreaseOverRange)), 0);
 
                     Manager.Network().GetServer().SendReliable(NetUtil.QuickWrite(w => {
-                        w.Write((byte) 8);
+                        w.Write((byte) NetCmd.Hit);
                         w.Write(target.GetId());
                         w.Write(byte.Parse(weaponName.Substring(1)));
-                        w.Write((byte) 0); // no headshot
+                        w.Write((byte) DamageType.Normal); // no headshot
                         w.Write(dmgMul);
                         NetUtil.Write(w, transform.position);
                     }));

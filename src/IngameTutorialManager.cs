@@ -43,7 +43,7 @@ public class IngameTutorialManager : MonoBehaviour
 			// Spawning at a later stage, after a death hid it, shows that stage again.
 			if (currentStage != Stage.SPAWN)
 				NextStage(currentStage);
-			scenes[0].SetActive(false);
+			scenes[(byte)Stage.SPAWN].SetActive(false);
 		}
 	}
 
@@ -62,7 +62,7 @@ public class IngameTutorialManager : MonoBehaviour
 	{
 		if (isTutorialActive)
 		{
-			scenes[0].SetActive(true);
+			scenes[(byte)Stage.SPAWN].SetActive(true);
 		}
 	}
 	

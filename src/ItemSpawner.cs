@@ -74,7 +74,7 @@ public class ItemSpawner : MonoBehaviour
                             rmnp.Connection connection = player.netIdentity.connection;
                             connection.SendReliable(NetUtil.QuickWrite(delegate (BinaryWriter w)
                             {
-                                 w.Write((byte)6);
+                                 w.Write((byte)NetworkManager.PacketId.PLAYER_HEAL);
                                  w.Write(healAmount);
                             }));
                         }

@@ -86,7 +86,7 @@ public class Login : MonoBehaviour {
                 PlayerPrefs.SetInt("SILVER_VALUE_" + item.Key, item.Value.AsInt);
             }
             
-            int version = 19;
+            int version = MenuUtil.VERSION;
             int min_version = json["versions"]["min_version"].AsInt;
             int latest_version = json["versions"]["latest_version"].AsInt;
             if (version < min_version) {

@@ -227,13 +227,13 @@ public class OverlayScreen : MonoBehaviour
     public void AddFeed(NetPlayer target, NetPlayer killer, byte weapon, bool headshot)
     {
         // Only a suicide or a kill with a known killer gets an entry.
-        if (target == null || (killer == null && weapon != byte.MaxValue))
+        if (target == null || (killer == null && weapon != Player.SUICIDE_DEATH))
             return;
 
         KillfeedItem killfeedItem = this.CreateFeed();
 
         // A weapon byte of 255 is the suicide marker.
-        if (weapon == byte.MaxValue) /* -1 = suicide */
+        if (weapon == Player.SUICIDE_DEATH)
         {
             killfeedItem.player1.text = $"<color={Player.GetPlayerColorStatic(target)}>{Util.MaxLength(target.name, 12)}</color>";
             killfeedItem.player1.text += " " + SimpleLocalization.I18n.Get("feed.player.suicide");

@@ -144,7 +144,7 @@ public class Player : NetBehaviour
                     lastHealTime = time;
                     netIdentity.connection.SendReliable(NetUtil.QuickWrite(delegate (BinaryWriter w)
                     {
-                        w.Write((byte)6);
+                        w.Write((byte)NetworkManager.PacketId.PLAYER_HEAL);
                         w.Write(healAmount);
                     }));
                 }
@@ -154,7 +154,7 @@ public class Player : NetBehaviour
         // Runs for the local player only, each frame, until the object is destroyed.
         if (isLocalPlayer && transform.position.y <= OUT_OF_MAP_Y)
         {
-            netIdentity.connection.SendReliable(new byte[] { 7, SUICIDE_DEATH, 0, 0});
+            netIdentity.connection.SendReliable(new byte[] { (byte)NetworkManager.PacketId.PLAYER_DIE, SUICIDE_DEATH, 0, 0});
         }
 
         CalcVisibility();
@@ -182,7 +182,7 @@ public class Player : NetBehaviour
     {
         if (isLocalPlayer && collision.gameObject.tag == "Death")
         {
-            netIdentity.connection.SendReliable(new byte[] { 7, SUICIDE_DEATH, 0, 0 });
+            netIdentity.connection.SendReliable(new byte[] { (byte)NetworkManager.PacketId.PLAYER_DIE, SUICIDE_DEATH, 0, 0 });
         }
     }
 
@@ -200,7 +200,7 @@ public class Player : NetBehaviour
         this.maxHealth = maxHealth;
     }
 
-    [NetRpc(34)]
+    [NetRpc(Ids.RPC_PLAYER_HEALTH_UPDATE)]
     public void RpcHealthUpdate(byte[] data)
     {
         // The payload is one 4-byte float. Any other length is ignored.
@@ -212,7 +212,7 @@ public class Player : NetBehaviour
         health = BitConverter.ToSingle(data, 0);
     }
 
-    [NetRpc(30)]
+    [NetRpc(Ids.RPC_PLAYER_ON_DAMAGE)]
     void RpcOnDamage(byte[] data)
     {
         // 12 bytes is one Vector3 of three floats, the position the damage came from.
@@ -236,7 +236,7 @@ public class Player : NetBehaviour
     }
 
 
-    [NetRpc(31)]
+    [NetRpc(Ids.RPC_PLAYER_ON_DEATH)]
     public void RpcOnDeath(byte[] data)
     { 
         // The 5 bytes are type, killer, kill-cam flag, weapon and level, read in that order.
@@ -329,7 +329,7 @@ public class Player : NetBehaviour
         netIdentity.owner.DestroyObject();
     }
 
-    [NetRpc(32)]
+    [NetRpc(Ids.RPC_PLAYER_ON_ASSIST)]
     public void RpcOnAssist(byte[] data)
     {
         if (isLocalPlayer)
@@ -338,7 +338,7 @@ public class Player : NetBehaviour
         }
     }
 
-    [NetRpc(33)]
+    [NetRpc(Ids.RPC_PLAYER_UPDATE_KILL_FEED)]
     public void RpcUpdateKillFeed(byte[] data)
     {
         if (data == null || data.Length != 5)

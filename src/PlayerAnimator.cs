@@ -145,7 +145,7 @@ public class PlayerAnimator : PlayerPart
 
     #region Rpcs
 
-    [NetRpc(80)]
+    [NetRpc(Ids.RPC_ANIMATION_JUMP)]
     public void RpcJump(byte[] data)
     {
         MovementTrigger(PARAM_JUMP);
@@ -196,7 +196,7 @@ public class PlayerAnimator : PlayerPart
 
     #region Rpcs
 
-    [NetRpc(81)]
+    [NetRpc(Ids.RPC_ANIMATION_SHOOT)]
     public void RpcShoot(byte[] data)
     {
         if (!isLocalPlayer)
@@ -205,7 +205,7 @@ public class PlayerAnimator : PlayerPart
         }
     }
 
-    [NetRpc(82)]
+    [NetRpc(Ids.RPC_ANIMATION_START_SHOOT)]
     public void RpcStartShoot(byte[] data)
     {
         if (!isLocalPlayer)
@@ -214,7 +214,7 @@ public class PlayerAnimator : PlayerPart
         }
     }
 
-    [NetRpc(83)]
+    [NetRpc(Ids.RPC_ANIMATION_STOP_SHOOT)]
     public void RpcStopShoot(byte[] data)
     {
         if (!isLocalPlayer)
@@ -223,7 +223,7 @@ public class PlayerAnimator : PlayerPart
         }
     }
 
-    [NetRpc(84)]
+    [NetRpc(Ids.RPC_ANIMATION_ABORT_SHOOT)]
     public void RpcAbortShoot(byte[] data)
     {
         if (!isLocalPlayer)
@@ -232,7 +232,7 @@ public class PlayerAnimator : PlayerPart
         }
     }
 
-    [NetRpc(85)]
+    [NetRpc(Ids.RPC_ANIMATION_RELOAD)]
     public void RpcReload(byte[] data)
     {
         if (!isLocalPlayer)
@@ -241,7 +241,7 @@ public class PlayerAnimator : PlayerPart
         }
     }
 
-    [NetRpc(86)]
+    [NetRpc(Ids.RPC_ANIMATION_ABORT_RELOAD)]
     public void RpcAbortReload(byte[] data)
     {
         if (!isLocalPlayer)

@@ -488,7 +488,7 @@ public class PlayerController : PlayerPart
     /// This event is necessary so every body in the network can hear the reload sound fx.
     /// </summary>
     /// <param name="data">Data.</param>
-    [NetRpc(40)]
+    [NetRpc(Ids.RPC_RELOAD)]
     public void RpcOnReload(byte[] data)
     {
         playerLoadout.GetCurrentWeapon().PlayReloadSound();
@@ -496,7 +496,7 @@ public class PlayerController : PlayerPart
 
     #region Grenades
 
-    [NetRpc(52)]
+    [NetRpc(Ids.RPC_LOGIC_THROW_GRENADE)]
     public void RpcThrowGrenade(byte[] data)
     {
         // Two Vector3 values of three floats each make 24 bytes; any other length is ignored.

@@ -147,7 +147,7 @@ public class PlayerLoadout : PlayerPart
 
                     // Local weapons go on their own layer so they are drawn separately from remote
                     // players' weapons.
-                    weapon.SetObjectLayer(player.isLocalPlayer ? "LocalWeapon" : "RemotePlayer");
+                    weapon.SetObjectLayer(player.isLocalPlayer ? "LocalWeapon" : Player.REMOTE_PLAYER);
                     // Every weapon starts hidden; only the selected slot is turned on later in
                     // Start or PostChangeWeapon.
                     weapon.SetActive(false);
@@ -206,7 +206,7 @@ public class PlayerLoadout : PlayerPart
             {
                 // Message 4 followed by the slot byte. Only the owner sends it, and
                 // RpcWeaponChange ignores it on the local player, so it does not echo back.
-                netIdentity.connection.SendReliable(new byte[] { 4, (byte)slot });
+                netIdentity.connection.SendReliable(new byte[] { (byte)NetworkManager.PacketId.PLAYER_CHANGE_WEAPON, (byte)slot });
             }
         }
     }

@@ -187,7 +187,7 @@ public class PlayerUI : PlayerPart
         // base. Example: on a 960 px wide screen with accuracy 40, 0.5 * 40 + 20 = 40 px before
         // the player multiplier.
         if (activeWeapon != null) {
-            float crosshairDist = Screen.width / 1920.0f * activeWeapon.stats.accuracy + 20f;
+            float crosshairDist = Screen.width / 1920.0f * activeWeapon.stats.accuracy + MIN_CROSSHAIR_SIZE;
             crosshairDist *= player.GetAccuracyMultiplier(activeWeapon);
 
             this.crosshairParts[0].transform.localPosition = new Vector2(0, crosshairDist);
@@ -416,7 +416,7 @@ public class PlayerUI : PlayerPart
 
         // Assist 2 points, kill 10, headshot 12; a streak multiplies them. Example: a third
         // headshot in a row shows "+ 36 3x" with the headshot label.
-        int points = assist ? 2 : 10 + (headshot ? 2 : 0);
+        int points = assist ? Player.SCORE_PER_ASSIST : Player.SCORE_PER_KILL + (headshot ? Player.SCORE_BONUS_PER_HEADSHOT : 0);
         if (this.confirmationStackCount > 1) {
             adjective = this.confirmationStackCount.ToString() + "x " + adjective;
             points = points * this.confirmationStackCount;

@@ -29,7 +29,7 @@ public class SpawnScreen : MonoBehaviour
     public void Spawn()
     {
         // Message id 2 asks the server to spawn the local player.
-        Manager.Network().GetServer().SendReliableOrdered(new byte[] { 2 });
+        Manager.Network().GetServer().SendReliableOrdered(new byte[] { (byte)NetworkManager.PacketId.PLAYER_SPAWN });
         Manager.Tutorial().StageComplete(IngameTutorialManager.Stage.SPAWN);
     }
 

@@ -106,10 +106,10 @@ public class SpectatorScreen : MonoBehaviour {
 			playerName.text = selected ? player.netIdentity.owner.name : null;
 		
 			// Colliders on "PlayerCollider" and "Ignore Raycast" keep their layers.
-			string layer = selected ? "LocalPlayer" : "RemotePlayer";
+			string layer = selected ? Player.LOCAL_PLAYER : Player.REMOTE_PLAYER;
 			Util.SetLayer(player.gameObject, LayerMask.NameToLayer(layer), false,
-				LayerMask.NameToLayer("PlayerCollider"),
-				LayerMask.NameToLayer("Ignore Raycast")
+				LayerMask.NameToLayer(Player.PLAYER_COLLIDER),
+				LayerMask.NameToLayer(Player.IGNORE_RAYCAST)
 			);
 
 			var loadout = player.GetComponent<PlayerLoadout>();
@@ -117,7 +117,7 @@ public class SpectatorScreen : MonoBehaviour {
 				for (int i = 0; i < loadout.GetWeaponCount(); i++) {
 					var weapon = loadout.GetWeapon(i);
 					if (weapon != null) {
-						weapon.SetObjectLayer(selected ? "LocalWeapon" : "RemotePlayer");
+						weapon.SetObjectLayer(selected ? "LocalWeapon" : Player.REMOTE_PLAYER);
 					}
 				}
 			}

@@ -122,7 +122,7 @@ public class Weapon : MonoBehaviour {
     }
 
     public void SetObjectLayer(string layer) {
-        Util.SetLayer(gameObject, LayerMask.NameToLayer(layer), false, new int[] { LayerMask.NameToLayer("Ignore Raycast") });
+        Util.SetLayer(gameObject, LayerMask.NameToLayer(layer), false, new int[] { LayerMask.NameToLayer(Player.IGNORE_RAYCAST) });
     }
 
     public bool CanShoot() {
