@@ -75,7 +75,7 @@ public class ChestShopManager : MonoBehaviour
 
         // Moves the row opposite to dir so the new chest stays at the same spot; dir 1 moves it 4
         // units back on Z.
-        parentPosition -= new Vector3(0, 0, (dir * 1) * positionRate);
+        parentPosition -= new Vector3(0, 0, dir * positionRate);
 
         // Rebind resets the chest that lost focus to its default pose before its animator is
         // turned off.
@@ -132,8 +132,7 @@ public class ChestShopManager : MonoBehaviour
     {
         // The chest id is the child GameObject's name, so renaming the children in the scene
         // changes the ids.
-        var name = objectParent.transform.GetChild(index).gameObject.name;
-        return name;
+        return objectParent.transform.GetChild(index).gameObject.name;
     }
 
     private GameObject ItemChild()

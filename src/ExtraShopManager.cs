@@ -148,8 +148,7 @@ public class ExtraShopManager : MonoBehaviour
 			// If nothing matches, contains stays false and no jump happens.
 			for (int i = 0; i <= maxIndex[objectType]; i++)
 			{
-				string name = PlayerPrefs.GetString(keys[objectType]);
-				if (ItemParent().transform.GetChild(i).name.Equals(name))
+				if (ItemParent().transform.GetChild(i).name.Equals(PlayerPrefs.GetString(keys[objectType])))
 				{
 					contains = true;
 					break;

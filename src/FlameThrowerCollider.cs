@@ -52,7 +52,7 @@ public class FlameThrowerCollider : MonoBehaviour {
                 return;
 
             // Check if there is a free line of sight to the target
-            if (Physics.Linecast(shooter.mainCamera.transform.position, target.mainCamera.transform.position, (int) shooter.visibilityMask))
+            if (Physics.Linecast(shooter.mainCamera.transform.position, target.mainCamera.transform.position, shooter.visibilityMask))
                 return;
 
             if (firstInFrame) { // Only create effects once a frame even if multiple targets are hit at once

@@ -134,6 +134,6 @@ public abstract class Grenade : MonoBehaviour {
     /// True when a wall blocks the path from the grenade to pos.
     /// </summary>
     protected virtual bool Linecast(Vector3 pos) {
-        return Physics.Linecast(transform.position, pos, (int) wallLayer);
+        return Physics.Linecast(transform.position, pos, wallLayer);
     }
 }

@@ -116,7 +116,7 @@ public class IngameTutorialManager : MonoBehaviour
 		isStageActive = false;
 
 		// The stage is saved before it is shown, so a restart resumes at it.
-		PlayerPrefs.SetInt("INGAME_TUTORIAL_STAGE", (int)(byte)stage);
+		PlayerPrefs.SetInt("INGAME_TUTORIAL_STAGE", (int)stage);
 	}
 	
 	private System.Collections.IEnumerator StartNextStage(Stage stage, float time)

@@ -71,8 +71,7 @@ public class ItemSpawner : MonoBehaviour
                         // with healAmount over its connection, so the heal happens once.
                         if (player.isLocalPlayer)
                         {
-                            rmnp.Connection connection = player.netIdentity.connection;
-                            connection.SendReliable(NetUtil.QuickWrite(delegate (BinaryWriter w)
+                            player.netIdentity.connection.SendReliable(NetUtil.QuickWrite(delegate (BinaryWriter w)
                             {
                                  w.Write((byte)NetworkManager.PacketId.PLAYER_HEAL);
                                  w.Write(healAmount);

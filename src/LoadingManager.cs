@@ -21,7 +21,7 @@ public class LoadingManager : MonoBehaviour
         header.text = SimpleLocalization.I18n.Get("mode." + mode.ToString().ToLower()).ToUpper();
         subheader.text = map;
 
-        background.sprite = images[(int)MapManager.GetId(map)];
+        background.sprite = images[MapManager.GetId(map)];
         // Random.Range with ints excludes the maximum, so this picks one of the tips 01 to 03.
         tip.text = SimpleLocalization.I18n.Get("dialog.loading.tip0" + (Random.Range(0, 3)+1).ToString());
 

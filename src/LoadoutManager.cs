@@ -202,11 +202,11 @@ public class LoadoutManager : MonoBehaviour {
 			if (level > 0) {
 				tvLevel.text = "LEVEL " + level;
 				// Level colour bands are yellow for 1–2, blue for 3–4 and red for 5 or more.
-				tvLevel.color = new Color32((byte) 251, (byte) 192, (byte) 45, (byte) 255);
+				tvLevel.color = new Color32(251, 192, 45, 255);
 				if (level >= 3)
-					tvLevel.color = new Color32((byte) 33, (byte) 150, (byte) 243, (byte) 255);
+					tvLevel.color = new Color32(33, 150, 243, 255);
 				if (level >= 5)
-					tvLevel.color = new Color32((byte) 244, (byte) 67, (byte) 54, (byte) 255);
+					tvLevel.color = new Color32(244, 67, 54, 255);
 				tvLevel.gameObject.SetActive(objectType < 4);
 			}
 
@@ -221,9 +221,9 @@ public class LoadoutManager : MonoBehaviour {
 			ButtonText(bUpgrade).text = (stats.price / 2 + (int) (stats.price * 0.1f * level)).ToString();
 			ButtonImage(bUpgrade).sprite = currencyIcons[stats.currency];
 			if (PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType)).Equals(ItemName()))
-				bEquipImage.color = new Color32((byte) 105, (byte) 190, (byte) 55, (byte) 255);
+				bEquipImage.color = new Color32(105, 190, 55, 255);
 			else
-				bEquipImage.color = new Color32((byte) 0, (byte) 0, (byte) 0, (byte) 90);
+				bEquipImage.color = new Color32(0, 0, 0, 90);
 
 			// Without an upgrade button, the equip button takes the upper slot.
 			if (objectType > 3 || level >= 5) {
@@ -278,9 +278,9 @@ public class LoadoutManager : MonoBehaviour {
 				bExtension.SetActive(false);
 				bEquipImage.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 62);
 				if (PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType)).Equals(ItemName()))
-					bEquipImage.color = new Color32((byte) 244, (byte) 67, (byte) 54, (byte) 255);
+					bEquipImage.color = new Color32(244, 67, 54, 255);
 				else
-					bEquipImage.color = new Color32((byte) 244, (byte) 67, (byte) 54, (byte) 128);
+					bEquipImage.color = new Color32(244, 67, 54, 128);
 				bEquipImage.gameObject.SetActive(true);
 			}
 

@@ -269,8 +269,7 @@ public class Login : MonoBehaviour {
 
             bool banned = json["banned"].AsBool;
 
-            int userGrenadeCount = json["grenades"].AsInt;
-            PlayerPrefs.SetInt("GRENADE_COUNT", userGrenadeCount);
+            PlayerPrefs.SetInt("GRENADE_COUNT", json["grenades"].AsInt);
 
             //  weapon
             foreach (KeyValuePair<string, SimpleJSON.JSONNode> item in json["weapons"].AsObject) {

@@ -601,11 +601,9 @@ public class MainMenu : MonoBehaviour {
             // The handler is added again on every call, so it can fire several times for one
             // placement.
             TJPlacement.OnContentReady += HandelContentReady;
-            TJPlacement tjc =
-                TJPlacement.CreatePlacement(PlayerPrefs.GetInt("ROUND_END") > 1
+            TJPlacement.CreatePlacement(PlayerPrefs.GetInt("ROUND_END") > 1
                     ? "After Win-Round"
-                    : "After Lose-Round");
-            tjc.RequestContent();
+                    : "After Lose-Round").RequestContent();
             PlayerPrefs.SetInt("ROUND_END", 0);
         }
     }

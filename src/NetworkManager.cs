@@ -164,11 +164,10 @@ public class NetworkManager : MonoBehaviour
                         Manager.UI().overlayScreen.fullServer.SetActive(true);
                         break;
                     case DisconnectReason.ROUND_END:
-                        GameManager g = Manager.Game();
                         // The round-end reason is an optional second byte; without it the reason
                         // is 0.
                         int reason = packet.Length == 2 ? packet[1] : 0;
-                        g.EndGame((GameMode.RoundEndReason)(byte)reason);
+                        Manager.Game().EndGame((GameMode.RoundEndReason)reason);
                         Manager.UI().OnRoundEnd();
                         break;
                     case DisconnectReason.LOBBY_NOT_FOUND:
@@ -666,11 +665,10 @@ public class NetworkManager : MonoBehaviour
             errorDialog.SetActive(true);
             // The code is inserted into the localized message.
             errorMessage.text = I18n.Get("dialog.error.message", code);
-            string eventName = "In-Game Server-Error";
             Dictionary<string, object> eventAttributes = new Dictionary<string, object>();
             eventAttributes.Add("Error-Code", code);
             eventAttributes.Add("Error-Message", error);
-            AnalyticsManager.Track(eventName, eventAttributes);
+            AnalyticsManager.Track("In-Game Server-Error", eventAttributes);
         });
     }
 

@@ -264,7 +264,7 @@ public class OverlayScreen : MonoBehaviour
 
     private KillfeedItem CreateFeed()
     {
-        var feed = Instantiate(killfeedItemPref) as GameObject;
+        var feed = Instantiate(killfeedItemPref);
         feed.transform.SetParent(killfeed.transform);
         // Sibling index 0 places the newest entry at the top of the feed.
         feed.transform.SetSiblingIndex(0);

@@ -195,7 +195,7 @@ public class PlayerController : PlayerPart
             {
                 // The lock holds only if nothing on the visibility mask lies between the two
                 // players' cameras.
-                lockOnEnemy = !Physics.Linecast(player.mainCamera.transform.position, hittedPlayer.mainCamera.transform.position, (int)player.visibilityMask);
+                lockOnEnemy = !Physics.Linecast(player.mainCamera.transform.position, hittedPlayer.mainCamera.transform.position, player.visibilityMask);
             }
         }
 
@@ -530,7 +530,7 @@ public class PlayerController : PlayerPart
         }
 
         // Throw grenade prefab
-        GameObject grenade = (GameObject)Instantiate(shootLogic.loadout.grenadePref, origin, Quaternion.identity);
+        GameObject grenade = Instantiate(shootLogic.loadout.grenadePref, origin, Quaternion.identity);
         grenade.GetComponent<Grenade>().SetPlayer(player);
         grenade.GetComponent<Grenade>().enabled = true;
 

@@ -211,7 +211,7 @@ public class PlayerMotor : PlayerPart
         {
             this.jump = false;
             // (2 * jumpheight * gravity) sqrt
-            var jumpSpeed = (float)Mathf.Sqrt(2f * player.jumpHeight * this.gravity);
+            var jumpSpeed = Mathf.Sqrt(2f * player.jumpHeight * this.gravity);
             // A jump on a ladder only detaches from it and turns gravity back on; it gives no
             // upward speed.
             if (onLadder)

@@ -85,7 +85,7 @@ public class PlayerStats
         }
 
         // Rounded to two decimals with halves going up. For example, 7/3 gives 2.33.
-        return (float)System.Math.Round((double)totalKills / (double)totalDeaths, 2, System.MidpointRounding.AwayFromZero);
+        return (float)System.Math.Round((double)totalKills / totalDeaths, 2, System.MidpointRounding.AwayFromZero);
     }
     
 }

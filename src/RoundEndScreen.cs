@@ -92,7 +92,7 @@ public class RoundEndScreen : MonoBehaviour
             AudioListener.volume = 0f;
         } else {
             // The stored setting is an int, so volume is only ever 0 or 1.
-            AudioListener.volume = (float) PlayerPrefs.GetInt("SETTINGS_VOLUME", 1);
+            AudioListener.volume = PlayerPrefs.GetInt("SETTINGS_VOLUME", 1);
         }
 
         // Covers a Watch press made before the ad finished loading; the ad starts as soon as the

@@ -23,7 +23,7 @@ public class Swipe : MonoBehaviour {
             }
             if (t.phase == TouchPhase.Ended) {
                 secondPressPos = new Vector2(t.position.x, t.position.y);
-                currentSwipe = new Vector3(secondPressPos.x - firstPressPos.x, secondPressPos.y - firstPressPos.y);
+                currentSwipe = new Vector2(secondPressPos.x - firstPressPos.x, secondPressPos.y - firstPressPos.y);
 
                 if (currentSwipe.x < 0 && currentSwipe.x < -sensibility) {
                     Debug.Log("left swipe");

@@ -77,8 +77,7 @@ internal static class Util {
         // The z of the 2D cross product gives the sign, so counter-clockwise is positive: (1,0) to
         // (0,1) gives +90. Mathf.Sign(0) is 1, so opposite vectors give +180.
         float sign = Mathf.Sign(from.x * to.y - from.y*to.x);
-        float angle = Vector2.Angle(from,to) * sign;
-        return angle;
+        return Vector2.Angle(from,to) * sign;
     }
 
     public static float MaxAbs(this Vector3 vector) {

@@ -167,8 +167,7 @@ namespace WebRequest {
 
         public void Start(MonoBehaviour target) {
             this.target = target;
-            RequestHandler handler = new RequestHandler(this);
-            handler.Execute();
+            new RequestHandler(this).Execute();
         }
 
         internal void InvokeComplete(UnityWebRequest request) {

@@ -26,10 +26,10 @@ namespace rmnp
             this.OnDisconnect = (connection, packet) =>
             {
                 this.ServerDisconnect?.Invoke(connection, packet);
-                Background.Execute(new Action(() =>
+                Background.Execute(() =>
                 {
                     this.Destroy();
-                }));
+                });
             };
             this.OnTimeout = (connection, packet) =>
             {
