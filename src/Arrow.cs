@@ -3,7 +3,7 @@ using UnityEngine.Networking;
 using System.IO;
 
 public class Arrow : MonoBehaviour {
-    private const float AUTO_DESTORY_DELAY = 10f;
+    private const float AUTO_DESTROY_DELAY = 10f;
 
 	public string weaponName;
     private bool dealtDamage = false;
@@ -14,7 +14,7 @@ public class Arrow : MonoBehaviour {
         base.GetComponent<BoxCollider>().enabled = true;
         base.GetComponent<Rigidbody>().isKinematic = false;
         // The arrow removes itself after 10 seconds if it hits nothing.
-        Destroy(this.gameObject, AUTO_DESTORY_DELAY);
+        Destroy(this.gameObject, AUTO_DESTROY_DELAY);
     }
 
     void OnCollisionEnter(Collision collision) {

@@ -139,17 +139,17 @@ public class FriendInvite : MonoBehaviour
     {
         AnalyticsManager.Track("Invite Friend");
 
-        BranchUniversalObject univeralObject = new BranchUniversalObject();
-        univeralObject.title = SimpleLocalization.I18n.Get("share.subject");
-        univeralObject.contentDescription = SimpleLocalization.I18n.Get("share.body");
+        BranchUniversalObject universalObject = new BranchUniversalObject();
+        universalObject.title = SimpleLocalization.I18n.Get("share.subject");
+        universalObject.contentDescription = SimpleLocalization.I18n.Get("share.body");
         // The inviter's ID and name travel in the link metadata so the referral can be credited.
-        univeralObject.metadata.Add("userId", MenuUtil.UID());
-        univeralObject.metadata.Add("userName", MenuUtil.UserName());
+        universalObject.metadata.Add("userId", MenuUtil.UID());
+        universalObject.metadata.Add("userName", MenuUtil.UserName());
 
         BranchLinkProperties linkProperties = new BranchLinkProperties();
         linkProperties.feature = "referralFriend";
 
-        Branch.shareLink(univeralObject, linkProperties, SimpleLocalization.I18n.Get("share.intro"), delegate (Dictionary<string, object> url, string error)
+        Branch.shareLink(universalObject, linkProperties, SimpleLocalization.I18n.Get("share.intro"), delegate (Dictionary<string, object> url, string error)
         {
             if (error != null)
             {

@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public abstract class Grenade : MonoBehaviour {
 
-    private const string FIRENDLY_COLOR = "#2196F3";
+    private const string FRIENDLY_COLOR = "#2196F3";
     private const string ENEMY_COLOR = "#F44336";
     private const string OWN_COLOR = "#FFAB91";
 
@@ -64,7 +64,7 @@ public abstract class Grenade : MonoBehaviour {
         } else if (Manager.GameMode().CanInflictDamage(localNetPlayer, grenadeOwner)) {
             color = ENEMY_COLOR;
         } else {
-            color = FIRENDLY_COLOR;
+            color = FRIENDLY_COLOR;
         }
 
         Color trailColor = Util.HexToColor(color);

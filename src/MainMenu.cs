@@ -84,7 +84,7 @@ public class MainMenu : MonoBehaviour {
 
         AerServ.SDK.InitSdk("YOUR_AERSERV_APP_ID");
 
-        Tapjoy.OnConnectSuccess += HandelTapjoyConnectd;
+        Tapjoy.OnConnectSuccess += HandleTapjoyConnected;
 
         Resources.UnloadUnusedAssets();
 
@@ -588,7 +588,7 @@ public class MainMenu : MonoBehaviour {
     }
 
     /* Tapjoy */
-    public void HandelTapjoyConnectd() {
+    public void HandleTapjoyConnected() {
         Tapjoy.SetUserID(MenuUtil.UID());
         Tapjoy.SetUserLevel(PlayerPrefs.GetInt("PLAYER_LEVEL", 1));
         UpdateTapjoyPlacement();
@@ -600,7 +600,7 @@ public class MainMenu : MonoBehaviour {
         if (PlayerPrefs.GetInt("ROUND_END") >= 1) {
             // The handler is added again on every call, so it can fire several times for one
             // placement.
-            TJPlacement.OnContentReady += HandelContentReady;
+            TJPlacement.OnContentReady += HandleContentReady;
             TJPlacement.CreatePlacement(PlayerPrefs.GetInt("ROUND_END") > 1
                     ? "After Win-Round"
                     : "After Lose-Round").RequestContent();
@@ -608,7 +608,7 @@ public class MainMenu : MonoBehaviour {
         }
     }
 
-    public void HandelContentReady(TJPlacement placement) {
+    public void HandleContentReady(TJPlacement placement) {
         placement.ShowContent();
     }
 

@@ -235,10 +235,10 @@ public class MouseLookController : MonoBehaviour
     	// Both angles are mapped from 0..360 into -180..180 so that, for example, 350 and 10
     	// degrees differ by 20 and not by 340.
     	this._bestRot.x    = this._bestRot.x > 180 ? this._bestRot.x - 360 : this._bestRot.x;
-    	float currentCampX = this.playerMotor.headJoint.transform.rotation.eulerAngles.x;
-    	currentCampX       = currentCampX > 180 ? currentCampX - 360 : currentCampX;
+    	float currentCamX = this.playerMotor.headJoint.transform.rotation.eulerAngles.x;
+    	currentCamX       = currentCamX > 180 ? currentCamX - 360 : currentCamX;
     
-	    return this._bestRot.x - currentCampX;
+	    return this._bestRot.x - currentCamX;
     }
 
     private float GetBodyDelta(out float sign)

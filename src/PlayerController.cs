@@ -185,17 +185,17 @@ public class PlayerController : PlayerPart
         if (lockOnEnemy)
         {
             RaycastHit hit;
-            Player hittedPlayer;
+            Player hitPlayer;
 
             // verify lockOnEnemy before shooting
-            shootLogic.Raycast(weapon, out hit, out hittedPlayer, false, player.GetAccuracyMultiplier(weapon) * weapon.stats.accuracy * 0.025f);
-            lockOnEnemy = hittedPlayer != null && Manager.GameMode().CanInflictDamage(hittedPlayer.netIdentity.owner, player.netIdentity.owner);
+            shootLogic.Raycast(weapon, out hit, out hitPlayer, false, player.GetAccuracyMultiplier(weapon) * weapon.stats.accuracy * 0.025f);
+            lockOnEnemy = hitPlayer != null && Manager.GameMode().CanInflictDamage(hitPlayer.netIdentity.owner, player.netIdentity.owner);
 
             if (lockOnEnemy)
             {
                 // The lock holds only if nothing on the visibility mask lies between the two
                 // players' cameras.
-                lockOnEnemy = !Physics.Linecast(player.mainCamera.transform.position, hittedPlayer.mainCamera.transform.position, player.visibilityMask);
+                lockOnEnemy = !Physics.Linecast(player.mainCamera.transform.position, hitPlayer.mainCamera.transform.position, player.visibilityMask);
             }
         }
 

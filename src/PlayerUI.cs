@@ -256,7 +256,7 @@ public class PlayerUI : PlayerPart
     private static readonly Color CROSSHAIR_DISABLED = Util.HexToColor("9E9E9E"); 
 
     /* Actions */
-    private const float GREANDE_THROW_TIMEOUT = 3f;
+    private const float GRENADE_THROW_TIMEOUT = 3f;
 
     /// <summary>
     /// The button stays disabled after a throw; if grenades remain it comes back after the throw
@@ -277,7 +277,7 @@ public class PlayerUI : PlayerPart
     }
 
     IEnumerator HideGrenadeButton() {
-        yield return new WaitForSeconds(GREANDE_THROW_TIMEOUT);
+        yield return new WaitForSeconds(GRENADE_THROW_TIMEOUT);
         activeButtonLayout.grenadeButton.interactable = true;
     }
 

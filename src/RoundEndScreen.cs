@@ -250,11 +250,11 @@ public class RoundEndScreen : MonoBehaviour
             this.bonusCurrency.text = $"{bonusValue}x";
         }
 
-        // trohpies
+        // trophies
         if (ownScore > 0)
         {
             // The format shows a sign for positive and negative values and shows zero as "+0".
-            string trohpies = (PlayerPrefs.GetInt("TRHOPY_CHANGES" + rank) * minutes).ToString("+0;-#");
+            string trophyText = (PlayerPrefs.GetInt("TRHOPY_CHANGES" + rank) * minutes).ToString("+0;-#");
 
             if (rank > 0)
             {
@@ -268,7 +268,7 @@ public class RoundEndScreen : MonoBehaviour
                     rank--;
 
                 int extra = winCount - rank;
-                trohpies = (PlayerPrefs.GetInt("TRHOPY_CHANGES" + 1) * minutes * extra).ToString("+0;-#");
+                trophyText = (PlayerPrefs.GetInt("TRHOPY_CHANGES" + 1) * minutes * extra).ToString("+0;-#");
 
                 if (PlayerPrefs.GetInt("TRHOPY_CHANGES" + 1) * minutes * extra > 0)
                     PlayerPrefs.SetInt("ROUND_END", 2);
@@ -276,7 +276,7 @@ public class RoundEndScreen : MonoBehaviour
                     PlayerPrefs.SetInt("ROUND_END", 1);
             }
 
-            this.trohpies.text = trohpies;
+            this.trohpies.text = trophyText;
         }
         else this.trohpies.text = "+0";
 

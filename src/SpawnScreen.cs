@@ -79,8 +79,8 @@ public class SpawnScreen : MonoBehaviour
     public void MsgScoreboardUpdate()
     {
         // The list is rebuilt from scratch on each update, so old rows never linger.
-        Util.DestroyChildern(this.leftList);
-        Util.DestroyChildern(this.rightList);
+        Util.DestroyChildren(this.leftList);
+        Util.DestroyChildren(this.rightList);
 
         if (Manager.GameMode() != null)
         {

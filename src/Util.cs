@@ -39,7 +39,7 @@ internal static class Util {
         gameObject.transform.SetLayer(layer, force, ignore);
     }
 
-    public static void DestroyChildern(this Transform transform) {
+    public static void DestroyChildren(this Transform transform) {
         // Destroy takes effect at the end of the frame, so the children stay in the hierarchy
         // until then.
         foreach (Transform child in transform) {
@@ -53,8 +53,8 @@ internal static class Util {
         }
     }
 
-    public static void DestroyChildern(this GameObject gameObject) {
-        gameObject.transform.DestroyChildern();
+    public static void DestroyChildren(this GameObject gameObject) {
+        gameObject.transform.DestroyChildren();
     }
 
 
@@ -109,8 +109,8 @@ internal static class Util {
         return (T) System.Enum.Parse(typeof(T), value, true);
     }
 
-    public static GameObject SpawnInParent(GameObject preferb, GameObject parent) {
-        GameObject obj = GameObject.Instantiate(preferb);
+    public static GameObject SpawnInParent(GameObject prefab, GameObject parent) {
+        GameObject obj = GameObject.Instantiate(prefab);
         //Preserve transform
         Vector3 oldPos = obj.transform.position;
         Quaternion oldRotation = obj.transform.rotation;
