@@ -346,16 +346,16 @@ public class Player : NetBehaviour
             return;
         }
         
-        byte killer = data[0];
-        byte victim = data[1];
+        byte victim = data[0];
+        byte killer = data[1];
         byte weaponId = data[2];
         // data[3] is not read. Byte 4 equal to 1 marks a headshot.
         bool isHeadshot = data[4] == 1;
 
         NetPlayer localPlayer = Manager.Network().GetLocalPlayer();
 
-        // The stat and kill confirmation fire when the local player's id equals the victim byte.
-        if (localPlayer != null && localPlayer.id == victim)
+        // The stat and kill confirmation fire when the local player's id equals the killer byte.
+        if (localPlayer != null && localPlayer.id == killer)
         {
             PlayerStats.KillWith("w" + weaponId);
 
@@ -365,7 +365,7 @@ public class Player : NetBehaviour
             }
         }
 
-        Manager.UI().overlayScreen.AddFeed(Manager.Network().GetPlayer(killer), Manager.Network().GetPlayer(victim), weaponId, isHeadshot);
+        Manager.UI().overlayScreen.AddFeed(Manager.Network().GetPlayer(victim), Manager.Network().GetPlayer(killer), weaponId, isHeadshot);
     }
 
     public byte GetId()
