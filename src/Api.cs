@@ -43,32 +43,32 @@ public class Api {
 			var json = SimpleJSON.JSON.Parse(data);
 			var lobbies = json["lobbies"].AsArray;
 			if (json["count"].AsInt > 0) {
-				foreach (SimpleJSON.JSONNode l in lobbies) {
-					if (!string.IsNullOrEmpty(name) && !l["name"].Value.ToLower().Contains(name.ToLower())) {
+				foreach (SimpleJSON.JSONNode lobby in lobbies) {
+					if (!string.IsNullOrEmpty(name) && !lobby["name"].Value.ToLower().Contains(name.ToLower())) {
 						continue; // filter by name of server
 					}
-					if (map != null && map != l["map"].AsInt) {
+					if (map != null && map != lobby["map"].AsInt) {
 						continue; // filter by map
 					}
-					if (mode != null && (byte) mode != l["mode"].AsInt) {
+					if (mode != null && (byte) mode != lobby["mode"].AsInt) {
 						continue; // filter by game mode
 					}
 					// Without a mode filter, Team Strike lobbies are left out; asking for that
 					// mode explicitly still returns them.
-					if (mode == null && l["mode"].AsInt == (byte) GameMode.Mode.TEAM_STRIKE) {
+					if (mode == null && lobby["mode"].AsInt == (byte) GameMode.Mode.TEAM_STRIKE) {
 						continue; // ignore hidden modes
 					}
 					var server = new GameServer();
-					server.id = (byte) l["id"].AsInt;
-					server.serverIP = l["server"].Value;
-					server.name = l["name"].Value;
-					server.players = l["players"].AsInt;
-					server.maxPlayers = l["maxPlayers"].AsInt;
-					server.map = (byte) l["map"].AsInt;
+					server.id = (byte) lobby["id"].AsInt;
+					server.serverIP = lobby["server"].Value;
+					server.name = lobby["name"].Value;
+					server.players = lobby["players"].AsInt;
+					server.maxPlayers = lobby["maxPlayers"].AsInt;
+					server.map = (byte) lobby["map"].AsInt;
 					// Maps the numeric mode to the enum value at that position in declaration
 					// order.
-					server.mode = Enum.GetValues(typeof(GameMode.Mode)).Cast<GameMode.Mode>().ElementAt(l["mode"].AsInt);
-					server.isEnding = l["ending"].AsBool;
+					server.mode = Enum.GetValues(typeof(GameMode.Mode)).Cast<GameMode.Mode>().ElementAt(lobby["mode"].AsInt);
+					server.isEnding = lobby["ending"].AsBool;
 					result.Add(server);
 				}
 			}

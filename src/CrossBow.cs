@@ -20,9 +20,9 @@ public class CrossBow : MonoBehaviour, Weapon.SpecialBehaviour
 		// the template again after 0.5 s if ammo remains.
 		arrowTemplate.SetActive(false);
         StartCoroutine("Reload");
-        Transform temp = arrowTemplate.transform;
+        Transform template = arrowTemplate.transform;
         // The new arrow spawns 0.4 units ahead of the template.
-        var arrow = GameObject.Instantiate(arrowTemplate, temp.position + temp.forward * 0.4f, temp.rotation);
+        var arrow = GameObject.Instantiate(arrowTemplate, template.position + template.forward * 0.4f, template.rotation);
         arrow.GetComponent<Arrow>().Shoot(force, player);
 	}
 

@@ -39,7 +39,7 @@ public class ExtraShopManager : MonoBehaviour
 	/// Per type, these set the z-step per item, the y lift of the focused item and its scale gain.
 	/// </summary>
 	private float[] positionRate = new float[3] { 3f, 4f, 4f };
-	private float[] positionAdoption = new float[3] { 0f, -1.5f, -1.5f };
+	private float[] positionLift = new float[3] { 0f, -1.5f, -1.5f };
 	private float[] scaleRate = new float[3] { 0.1f, 0.5f, 0.5f };
 	private string[] keys = new string[3] { "ACCESSORY", "PLAYER_HUMAN_SKIN", "PLAYER_ZOMBIE_SKIN" };
 	private int objectType = 0;
@@ -102,13 +102,13 @@ public class ExtraShopManager : MonoBehaviour
 		pastObject = ItemChild();
 		// The previous item drops by the lift and shrinks by scaleRate, while the new item rises
 		// and grows by the same amounts.
-		pastVec = new Vector3(0, -positionAdoption[objectType], 0) + pastObject.transform.localPosition;
+		pastVec = new Vector3(0, -positionLift[objectType], 0) + pastObject.transform.localPosition;
 		pastScale = pastObject.transform.localScale.x - scaleRate[objectType];
 
 		index[objectType] += dir;
 
 		focusObject = ItemChild();
-		focusVec = new Vector3(0, positionAdoption[objectType], 0) + focusObject.transform.localPosition;
+		focusVec = new Vector3(0, positionLift[objectType], 0) + focusObject.transform.localPosition;
 		focusScale = focusObject.transform.localScale.x + scaleRate[objectType];
 
 		// Stepping forward by one moves the parent back by positionRate along z, e.g. -4 for

@@ -30,18 +30,18 @@ public class JoystickController : MonoBehaviour, IPointerDownHandler, IDragHandl
         if (this.touchDown) {
             Vector3 diff = this.rTransform.position - this.startPos;
 
-            Vector3 diff2 = diff;
+            Vector3 move = diff;
             // Screen y becomes world z so up on the stick moves forward.
-            diff2.z = diff2.y;
-            diff2.y = 0;
-            float d2 = diff2.magnitude;
+            move.z = move.y;
+            move.y = 0;
+            float distance = move.magnitude;
 
-            diff2.Normalize();
+            move.Normalize();
             // Magnitude is 0 at the centre and 1 at the rim. Example: a 200 wide pad with the knob
             // 50 away gives 0.5.
-            diff2 *= (d2 / (parentTransform.rect.width / 2));
+            move *= (distance / (parentTransform.rect.width / 2));
 
-            playerController.MoveAction(diff2, 1f);
+            playerController.MoveAction(move, 1f);
         }
     }
 

@@ -57,7 +57,7 @@ public class LoadoutManager : MonoBehaviour {
     private int[] index = new int[6];
     private int[] maxIndex = new int[6];
     private float positionRate = 5f;
-    private float positionAdoption = 1f;
+    private float positionLift = 1f;
     private float scaleRate = 1f;
     private bool canUpdate = true;
     private bool[] firstOpen = { true, true, true, true, true, true };
@@ -112,14 +112,14 @@ public class LoadoutManager : MonoBehaviour {
         pastObject = ItemChild();
         // The previous item is lowered and shrunk by the same amounts the new focus is raised and
         // grown, so repeated moves stay balanced.
-        pastVec = pastObject.transform.localPosition + new Vector3(0, -positionAdoption, 0);
+        pastVec = pastObject.transform.localPosition + new Vector3(0, -positionLift, 0);
         pastScale = pastObject.transform.localScale.x - scaleRate;
 
         index[objectType] += dir;
 
         // Enables focus on new object
         focusObject = ItemChild();
-        focusVec = focusObject.transform.localPosition + new Vector3(0, positionAdoption, 0);
+        focusVec = focusObject.transform.localPosition + new Vector3(0, positionLift, 0);
         focusScale = focusObject.transform.localScale.x + scaleRate;
 
         // Moves parent
@@ -287,11 +287,11 @@ public class LoadoutManager : MonoBehaviour {
 			bUpgrade.transform.GetChild(3).GetComponent<Text>().text =
 				"+" + PlayerPrefs.GetFloat("UPGRADE_EFFECT") + "%";
 			// The bonus counts from level 1. For example, an effect of 5 at level 3 shows +10%.
-			string color = "<color=#3CCD2DFF> +" + ((level - 1) * PlayerPrefs.GetFloat("UPGRADE_EFFECT") + "%</color>");
+			string bonusText = "<color=#3CCD2DFF> +" + ((level - 1) * PlayerPrefs.GetFloat("UPGRADE_EFFECT") + "%</color>");
 
 			tvDamage.text = stats.damage.ToString("0.00");
 			if (level > 0 && level < 5 && objectType < 4)
-				tvDamage.text += color;
+				tvDamage.text += bonusText;
 			// fireSpeed is treated as seconds per shot. For example, 0.25 shows 4.
 			tvFireRate.text = Math.Round(1 / stats.fireSpeed, 2).ToString();
 			// Zero accuracy shows 40, otherwise 100 - accuracy. For example, 15 shows 85.
@@ -324,13 +324,13 @@ public class LoadoutManager : MonoBehaviour {
 
         // Find items already acquired
         if (firstOpen[objectType]) {
-            bool changed = false;
+            bool equippedFound = false;
             firstOpen[objectType] = false;
             int inventoryChildIndex = 0;
             for (int i = 0; i < maxIndex[objectType] + 1; i++) {
                 string weapon = PlayerPrefs.GetString(MenuUtil.GetWeaponKey(objectType));
                 if (ItemParent().transform.GetChild(i).name.Equals(weapon)) {
-                    changed = true;
+                    equippedFound = true;
                     break;
                 }
                 inventoryChildIndex++;
@@ -341,7 +341,7 @@ public class LoadoutManager : MonoBehaviour {
             nextChange = 0;
             // The index equals the equipped weapon's child position only when a match was found.
             // With no match the loop runs to the end, and the focus stays on the first item.
-            if (inventoryChildIndex != 0 && changed)
+            if (inventoryChildIndex != 0 && equippedFound)
                 ChangeObject(inventoryChildIndex);
             // ChangeObject moved the target position. Assigning it directly makes the parent jump
             // there instead of sliding in from the first item.

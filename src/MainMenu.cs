@@ -139,13 +139,13 @@ public class MainMenu : MonoBehaviour {
     }
 
     private void UpdateUserLevel(int exp) {
-        var expTemp = exp;
+        var remainingExp = exp;
         var level = 1;
         // Reaching level L+1 costs 25 + L*25 exp: 50 for level 2, 75 for level 3. So 130 exp gives
         // level 3 with 5 left over toward the 100 needed next.
-        while (expTemp > 0) {
-            if (expTemp >= 25 + level * 25) {
-                expTemp -= 25 + level * 25;
+        while (remainingExp > 0) {
+            if (remainingExp >= 25 + level * 25) {
+                remainingExp -= 25 + level * 25;
                 level++;
             }
             else {
@@ -157,7 +157,7 @@ public class MainMenu : MonoBehaviour {
         // The bar shows progress inside the current level only, and its maximum is the cost of the
         // next level.
         userEXP.maxValue = 25 + level * 25;
-        userEXP.value = expTemp;
+        userEXP.value = remainingExp;
 
         if (level == 1) {
             tutorial.Show(1);
@@ -297,8 +297,8 @@ public class MainMenu : MonoBehaviour {
         loading.SetActive(true);
         ServerRequest.CollectDailyMission().Success(delegate() {
             // Close loadout and character preview
-            foreach (Transform transform in contentParent.transform) {
-                transform.gameObject.SetActive(false);
+            foreach (Transform child in contentParent.transform) {
+                child.gameObject.SetActive(false);
             }
 
             loadoutObject.SetActive(false);
@@ -328,17 +328,16 @@ public class MainMenu : MonoBehaviour {
             dailyMissionOpen.SetActive(response["value"].AsInt < 25);
             bCollectDailyMission.SetActive(response["value"].AsInt >= 25);
 
-            // Despite its name, this is the current Unix time in seconds. The server timestamp is
-            // when the next mission opens, so while now is earlier the mission shows as closed and
-            // a countdown starts.
-            var remainingTime = (int) DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-            if (remainingTime < response["timestamp"].AsInt) {
+            // The current Unix time in seconds. The server timestamp is when the next mission
+            // opens, so while now is earlier the mission shows as closed and a countdown starts.
+            var now = (int) DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            if (now < response["timestamp"].AsInt) {
                 dailyMissionOpen.SetActive(false);
                 dailyMissionClose.SetActive(true);
                 bCollectDailyMission.SetActive(false);
 
                 // Reduce timer
-                StartCoroutine(ReduceTime(response["timestamp"].AsInt - remainingTime));
+                StartCoroutine(ReduceTime(response["timestamp"].AsInt - now));
             }
             else {
                 dailyMissionClose.SetActive(false);

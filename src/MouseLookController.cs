@@ -16,7 +16,7 @@ public class MouseLookController : MonoBehaviour
     private Player            player;
     private PlayerController  playerController;
     private PlayerMotor       playerMotor;
-    private Vector2           startPos = Vector2.zero;
+    private Vector2           lastTouchPos = Vector2.zero;
     private Touch             touch    = new Touch();
     private int               fingerId = -1;
     private Vector3           _bestRot = Vector3.zero;
@@ -76,9 +76,9 @@ public class MouseLookController : MonoBehaviour
         {
             // A zero start position marks the first frame of a touch; with no previous position
             // there is no delta, so rotation waits one frame.
-            if (this.startPos != Vector2.zero)
+            if (this.lastTouchPos != Vector2.zero)
             {
-                Vector2 fingerDelta = this.touch.position - this.startPos;
+                Vector2 fingerDelta = this.touch.position - this.lastTouchPos;
 
                 if (this.playerController.useAimAssist)
                     this.ApplyAimAssist(fingerDelta);
@@ -93,12 +93,12 @@ public class MouseLookController : MonoBehaviour
 
             // Stored every frame, so the delta is per frame rather than measured from where the
             // touch began.
-            this.startPos = this.touch.position;
+            this.lastTouchPos = this.touch.position;
         }
         else
         {
             /* reset */
-            this.startPos = Vector2.zero;
+            this.lastTouchPos = Vector2.zero;
             // Explicit zero rotation stops the motor from carrying on with the last delta after
             // release.
             this.playerMotor.Rotate(Vector3.zero);
@@ -131,14 +131,14 @@ public class MouseLookController : MonoBehaviour
 
         // Together with the 20 checks below this keeps a 20 pixel margin on each edge, so players
         // near the screen border are ignored.
-        float screenWidth  = Screen.width - 20;
-        float screenHeight = Screen.height - 20;
+        float maxScreenX = Screen.width - 20;
+        float maxScreenY = Screen.height - 20;
 
         foreach (Player interestingPlayer in _interestingPlayers)
         {
             Vector2 interestingPlayerScreenPos = player.mainCamera.WorldToScreenPoint(interestingPlayer.activeSkin.bounds.center);
-            if (interestingPlayerScreenPos.x < 20 || interestingPlayerScreenPos.x > screenWidth || 
-                interestingPlayerScreenPos.y < 20 || interestingPlayerScreenPos.y > screenHeight)
+            if (interestingPlayerScreenPos.x < 20 || interestingPlayerScreenPos.x > maxScreenX || 
+                interestingPlayerScreenPos.y < 20 || interestingPlayerScreenPos.y > maxScreenY)
             {
                 continue;
             }
@@ -225,7 +225,7 @@ public class MouseLookController : MonoBehaviour
             {
                 /* aim lock takes over - autoaim to the target */
                 this.playerMotor.RotateCamera(-this.GetCamDelta() * Time.deltaTime * 4);
-                this.playerMotor.Rotate(Vector3.up * this.GetBodyDelta(out float j) * Time.deltaTime * 4);
+                this.playerMotor.Rotate(Vector3.up * this.GetBodyDelta(out _) * Time.deltaTime * 4);
             }
         }
     }

@@ -95,11 +95,11 @@ public class PlayerAnimator : PlayerPart
                 {
                     if (nextWeapon != null)
                     {
-                        AnimatorTransitionInfo nextClip = animator.GetAnimatorTransitionInfo(WEAPON_ANIMATION_LAYER);
+                        AnimatorTransitionInfo transition = animator.GetAnimatorTransitionInfo(WEAPON_ANIMATION_LAYER);
                         // The queued weapon is applied only past the midpoint of a transition out
                         // of an idle clip, so the swap happens while the old weapon is out of view
                         // in the animation.
-                        if (animator.IsInTransition(WEAPON_ANIMATION_LAYER) && nextClip.normalizedTime > 0.5f)
+                        if (animator.IsInTransition(WEAPON_ANIMATION_LAYER) && transition.normalizedTime > 0.5f)
                         {
                             // Update weapon only if the weapon is idle in an intermediate state.
                             playerLoadout.PostChangeWeapon(nextWeapon);
@@ -347,12 +347,12 @@ public class PlayerAnimator : PlayerPart
         // Assumes at least one clip is playing on the weapon layer; an empty result would throw
         // here.
         string currentAnimation = animator.GetCurrentAnimatorClipInfo(WEAPON_ANIMATION_LAYER)[0].clip.name;
-        string[] deviceStates = currentAnimation.Split(' ');
+        string[] nameParts = currentAnimation.Split(' ');
 
         // Clip names are read as "A_B_rest", optionally followed by a space and a suffix. The idle
         // state "A_B_Idle" keeps that suffix; for example "X_Y_Shoot S" becomes "X_Y_Idle S".
-        string[] statesTuple = deviceStates[0].Split("_".ToCharArray(), 3);
-        animator.Play(statesTuple[0] + "_" + statesTuple[1] + "_Idle" + (deviceStates.Length > 1 ? " " + deviceStates[1] : string.Empty), WEAPON_ANIMATION_LAYER);
+        string[] stateParts = nameParts[0].Split("_".ToCharArray(), 3);
+        animator.Play(stateParts[0] + "_" + stateParts[1] + "_Idle" + (nameParts.Length > 1 ? " " + nameParts[1] : string.Empty), WEAPON_ANIMATION_LAYER);
 
         if (isLocalPlayer)
         {
@@ -404,7 +404,7 @@ public class PlayerAnimator : PlayerPart
 
     #endregion
 
-    private void WeaponTrigger(string param, float f = .05f, Animator animator = null)
+    private void WeaponTrigger(string param, float resetDelay = .05f, Animator animator = null)
     {
         if (animator == null)
             // Default to weapon animator.
@@ -414,7 +414,7 @@ public class PlayerAnimator : PlayerPart
         // This name-based stop does not cancel coroutines started from an IEnumerator below, so an
         // earlier reset can still clear a newer trigger.
         StopCoroutine("ResetWeaponTrigger");
-        StartCoroutine(ResetWeaponTrigger(param, f, animator));
+        StartCoroutine(ResetWeaponTrigger(param, resetDelay, animator));
     }
 
     private System.Collections.IEnumerator DelayWeaponTriggerReset(float delay, string trigger)
@@ -423,9 +423,9 @@ public class PlayerAnimator : PlayerPart
         scopeAnimator.ResetTrigger(trigger);
     }
 
-    private System.Collections.IEnumerator ResetWeaponTrigger(string param, float f, Animator animator)
+    private System.Collections.IEnumerator ResetWeaponTrigger(string param, float resetDelay, Animator animator)
     {
-        yield return new WaitForSeconds(f);
+        yield return new WaitForSeconds(resetDelay);
         animator.ResetTrigger(param);
     }
 }

@@ -402,16 +402,15 @@ public class PlayerController : PlayerPart
 
     private void UpdateWeaponChange()
     {
-        // Mouse scroll wheel delta.
-        float swd = Input.GetAxis("Mouse ScrollWheel");
+        float scrollDelta = Input.GetAxis("Mouse ScrollWheel");
 
-        if (swd < 0f)
+        if (scrollDelta < 0f)
         {
             // Scrolling moves one slot at a time and stops at the first or last slot, so it never
             // wraps around.
             WeaponChangeAction(Mathf.Min(playerLoadout.GetCurrentWeaponIndex() + 1, playerLoadout.GetWeaponCount() - 1));
         }
-        else if (swd > 0f)
+        else if (scrollDelta > 0f)
         {
             WeaponChangeAction(Mathf.Max(playerLoadout.GetCurrentWeaponIndex() - 1, 0));
         }
@@ -541,10 +540,9 @@ public class PlayerController : PlayerPart
     #endregion
 
     //Send the message with the specified seconds
-    public void UnblockMethods(int seconds)
+    public void BlockMethods(int seconds)
     {
-        // Despite the name, this blocks input now and releases it after the given number of
-        // seconds.
+        // Blocks input now and releases it after the given number of seconds.
         blockMethods = true;
         StartCoroutine(DoUnblockMethods(seconds));
     }

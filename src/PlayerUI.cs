@@ -196,9 +196,9 @@ public class PlayerUI : PlayerPart
             this.crosshairParts[3].transform.localPosition = new Vector2(-crosshairDist, 0);
         }
 
-        Color c = Color.white;
+        Color crosshairColor = Color.white;
         if (activeWeapon != null) {
-            bool outOfRange = false;
+            bool isOutOfRange = false;
             Camera cam = player.mainCamera;
 
             RaycastHit hit;
@@ -211,26 +211,26 @@ public class PlayerUI : PlayerPart
                     // Gray marks a target the game mode says cannot be damaged, red one that is
                     // beyond the weapon's max range.
                     if (!Manager.GameMode().CanInflictDamage(other.netIdentity.owner, player.netIdentity.owner)) {
-                        c = CROSSHAIR_DISABLED;
+                        crosshairColor = CROSSHAIR_DISABLED;
                     } else if (hit.distance > activeWeapon.stats.maxRange) {
-                        c = CROSSHAIR_RED;
+                        crosshairColor = CROSSHAIR_RED;
                         // Shows the shortfall rounded up. Example: 53.2 m against a 50 m range
                         // shows "4m".
                         this.outOfRange.text = Mathf.CeilToInt(hit.distance - activeWeapon.stats.maxRange) + "m";
-                        outOfRange = true;
+                        isOutOfRange = true;
                     }
                 }
             }
 
             // The label is toggled only when its state differs, to avoid a SetActive call every
             // frame.
-            if (this.outOfRange.gameObject.activeInHierarchy != outOfRange) {
-                this.outOfRange.gameObject.SetActive(outOfRange);
+            if (this.outOfRange.gameObject.activeInHierarchy != isOutOfRange) {
+                this.outOfRange.gameObject.SetActive(isOutOfRange);
             }
         }
 
         for (var i = 0; i < 4; i++) {
-            PerformantUI.PerformantSetColor(crosshairParts[i], c);
+            PerformantUI.PerformantSetColor(crosshairParts[i], crosshairColor);
         }
 
         // Grenade count
@@ -268,7 +268,7 @@ public class PlayerUI : PlayerPart
             activeButtonLayout.grenadeButton.interactable = false;
 
             if (playerLoadout.HasGrenades()) {
-                StartCoroutine("HideGrenadeButton");
+                StartCoroutine("EnableGrenadeButton");
             }
 
             // Tutorial
@@ -276,7 +276,7 @@ public class PlayerUI : PlayerPart
         }
     }
 
-    IEnumerator HideGrenadeButton() {
+    IEnumerator EnableGrenadeButton() {
         yield return new WaitForSeconds(GRENADE_THROW_TIMEOUT);
         activeButtonLayout.grenadeButton.interactable = true;
     }
@@ -385,8 +385,8 @@ public class PlayerUI : PlayerPart
             }
         }
 
-        GameObject eh = Instantiate(hitIndicatorPrefab, hitIndicatorGroup, false);
-        eh.GetComponent<HitIndicator>().from = from;
+        GameObject hitIndicator = Instantiate(hitIndicatorPrefab, hitIndicatorGroup, false);
+        hitIndicator.GetComponent<HitIndicator>().from = from;
     }
 
     public void MsgHitObject(bool headshot) {

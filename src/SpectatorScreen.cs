@@ -12,7 +12,7 @@ public class SpectatorScreen : MonoBehaviour {
 	public Image playerHealth;
 	
 	private List<NetPlayer> playersInTeam;
-	private int selectedPlayer = -1;
+	private int selectedIndex = -1;
 
 	/// <summary>
 	/// Rebuilds the teammate list on every call; players whose game object is missing are left out.
@@ -31,16 +31,16 @@ public class SpectatorScreen : MonoBehaviour {
 	}
 
 	public void Hide() {
-		if (selectedPlayer != -1) {
+		if (selectedIndex != -1) {
 			// The watched player gets its remote view back; the scene camera stays as it was.
-			bool sceneCamera = Manager.UI().sceneCamera.activeSelf;
-			ConfigurePlayer(playersInTeam[selectedPlayer].GetPlayer(), false);
-			Manager.UI().sceneCamera.SetActive(sceneCamera);
+			bool sceneCameraActive = Manager.UI().sceneCamera.activeSelf;
+			ConfigurePlayer(playersInTeam[selectedIndex].GetPlayer(), false);
+			Manager.UI().sceneCamera.SetActive(sceneCameraActive);
 		}
 		gameObject.SetActive(false);
 
 		playersInTeam = null;
-		selectedPlayer = -1;
+		selectedIndex = -1;
 	}
 
 	private void Start() {
@@ -50,10 +50,10 @@ public class SpectatorScreen : MonoBehaviour {
 	}
 
 	private void Update() {
-		if (selectedPlayer != -1) {
+		if (selectedIndex != -1) {
 			// -1 means nobody is selected; each frame with that value tries again to pick a
 			// teammate.
-			Player player = playersInTeam[selectedPlayer].GetPlayer();
+			Player player = playersInTeam[selectedIndex].GetPlayer();
 
 			if (player != null) {
 				playerHealth.material.SetFloat("_Progress", player.GetHealth() / player.GetMaxHealth());
@@ -71,25 +71,25 @@ public class SpectatorScreen : MonoBehaviour {
 	}
 
     public void NextPlayer(int delta, bool remove) {
-		if (selectedPlayer != -1) {
-			ConfigurePlayer(playersInTeam[selectedPlayer].GetPlayer(), false);
+		if (selectedIndex != -1) {
+			ConfigurePlayer(playersInTeam[selectedIndex].GetPlayer(), false);
 
 			if (remove) {
 				// Post-decrement keeps the step relative to the removed slot: removing index 2 of
 				// 4 with delta 1 selects the player that moved into index 2.
-				playersInTeam.RemoveAt(selectedPlayer--);
+				playersInTeam.RemoveAt(selectedIndex--);
 			}
 		}
 		if (playersInTeam.Count > 0) {
 			// C# % keeps the sign of the dividend, so (0 + -1) % 3 is -1, and adding Count below
 			// wraps it to 2.
-			selectedPlayer = (selectedPlayer + delta) % playersInTeam.Count;
-			if (selectedPlayer < 0) {
-				selectedPlayer += playersInTeam.Count;
+			selectedIndex = (selectedIndex + delta) % playersInTeam.Count;
+			if (selectedIndex < 0) {
+				selectedIndex += playersInTeam.Count;
 			}
-			ConfigurePlayer(playersInTeam[selectedPlayer].GetPlayer(), true);
+			ConfigurePlayer(playersInTeam[selectedIndex].GetPlayer(), true);
 		} else {
-			selectedPlayer = -1;
+			selectedIndex = -1;
 		}
 	}
 

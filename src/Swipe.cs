@@ -9,10 +9,10 @@ public class Swipe : MonoBehaviour {
     private Vector2 secondPressPos;
     private Vector2 currentSwipe;
 
-    private float sensibility;
+    private float minSwipeDistance;
 
     void Awake() {
-        sensibility = Screen.width / 8;
+        minSwipeDistance = Screen.width / 8;
     }
 
     void Update() {
@@ -25,11 +25,11 @@ public class Swipe : MonoBehaviour {
                 secondPressPos = new Vector2(t.position.x, t.position.y);
                 currentSwipe = new Vector2(secondPressPos.x - firstPressPos.x, secondPressPos.y - firstPressPos.y);
 
-                if (currentSwipe.x < 0 && currentSwipe.x < -sensibility) {
+                if (currentSwipe.x < 0 && currentSwipe.x < -minSwipeDistance) {
                     Debug.Log("left swipe");
                     Change(1);
                 }
-                if (currentSwipe.x > 0 && currentSwipe.x > sensibility) {
+                if (currentSwipe.x > 0 && currentSwipe.x > minSwipeDistance) {
                     Debug.Log("right swipe");
                     Change(-1);
                 }
@@ -37,16 +37,16 @@ public class Swipe : MonoBehaviour {
         }
     }
 
-    void Change(int i)
+    void Change(int direction)
     {
         if (loadoutManager != null) {
-            loadoutManager.ChangeObject(i);
+            loadoutManager.ChangeObject(direction);
         }
         else if (extraManager != null) {
-            extraManager.ChangeObject(i);
+            extraManager.ChangeObject(direction);
         }
         else if (chestManager != null) {
-            chestManager.ChangeObject(i);
+            chestManager.ChangeObject(direction);
         }
     }
 }

@@ -71,7 +71,7 @@ public class TeamStrike : TeamDeathMatch
 
         // Both the countdown and the control unblock get 3.
         Manager.UI().overlayScreen.StartCountdown(3);
-        Manager.Network().GetLocalPlayer().GetPlayer().GetComponent<PlayerController>().UnblockMethods(3);
+        Manager.Network().GetLocalPlayer().GetPlayer().GetComponent<PlayerController>().BlockMethods(3);
     }
 
     public override void HandleUIOnLocalPlayerDeathEnd(UIManager ui)
