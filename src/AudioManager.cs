@@ -3,11 +3,11 @@ using UnityEngine;
 
 public class AudioManager : MonoBehaviour
 {
-    Dictionary<string, AudioSource> clips;
+    Dictionary<string, AudioSource> sources;
 
     void Awake()
     {
-        clips = new Dictionary<string, AudioSource>();
+        sources = new Dictionary<string, AudioSource>();
     }
 
     /// <summary>
@@ -17,14 +17,14 @@ public class AudioManager : MonoBehaviour
     public void PlayClip(AudioClip clip)
     {
         AudioSource source;
-        if (!clips.ContainsKey(clip.name))
+        if (!sources.ContainsKey(clip.name))
         {
             source = gameObject.AddComponent<AudioSource>();
             source.clip = clip;
             source.playOnAwake = false;
-            clips.Add(clip.name, source);
+            sources.Add(clip.name, source);
         }
-        else source = clips[clip.name];
+        else source = sources[clip.name];
 
         source.Play();
     }

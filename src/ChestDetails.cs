@@ -148,29 +148,29 @@ public class ChestDetails : MonoBehaviour
         MenuUtil.UpdateUserInventory(this, null);
     }
 
-    private Text ButtonText(GameObject parent)
+    private Text ButtonText(GameObject button)
     {
         // Buttons with three or more children keep their label inside the third child; simpler
         // buttons use the second child.
-        if (parent.transform.childCount >= 3)
+        if (button.transform.childCount >= 3)
         {
-            return parent.transform.GetChild(2).GetChild(0).GetComponent<Text>();
+            return button.transform.GetChild(2).GetChild(0).GetComponent<Text>();
         }
         else
         {
-            return parent.transform.GetChild(1).GetComponent<Text>();
+            return button.transform.GetChild(1).GetComponent<Text>();
         }
     }
 
-    private Image ButtonIcon(GameObject parent)
+    private Image ButtonIcon(GameObject button)
     {
         // Assumes the currency icon is the second child of the third child.
-        return parent.transform.GetChild(2).GetChild(1).GetComponent<Image>();
+        return button.transform.GetChild(2).GetChild(1).GetComponent<Image>();
     }
 
-    private Image ButtonImage(GameObject parent)
+    private Image ButtonImage(GameObject button)
     {
-        return parent.GetComponent<Image>();
+        return button.GetComponent<Image>();
     }
 
     private int ChestCount()

@@ -22,7 +22,7 @@ public class ChestReward : MonoBehaviour
 
     private bool forceOpening;
 
-    public void Show(int value, string path, string chestID, bool forceOpening)
+    public void Show(int amount, string path, string chestID, bool forceOpening)
     {
         this.forceOpening = forceOpening;
 
@@ -64,9 +64,8 @@ public class ChestReward : MonoBehaviour
 
         icon.sprite = Resources.Load<Sprite>(path);
         StartCoroutine(waitForClose(chestID));
-        // Counts up from 0 to value on this component's Text field, which the value parameter
-        // hides here.
-        StartCoroutine(currencyAnimation(this.value, 0, value));
+        // Counts up from 0 to the amount on this component's value Text.
+        StartCoroutine(currencyAnimation(this.value, 0, amount));
     }    
 
     private IEnumerator waitForClose(string chestID)

@@ -120,17 +120,17 @@ public class FriendInvite : MonoBehaviour
     /// Hides the panel only after the server confirms; with no error handler, loading stays visible
     /// if the request fails.
     /// </summary>
-    public void CollectReward(GameObject obj)
+    public void CollectReward(GameObject rewardPanel)
     {
         AnalyticsManager.Track("Collect Friend Invite Reward");
 
         loading.SetActive(true);
-        ServerRequest.CollectReferralReward(obj.name).Success(delegate (string resp)
+        ServerRequest.CollectReferralReward(rewardPanel.name).Success(delegate (string resp)
         {
             (FindObjectOfType(typeof(MainMenu)) as MainMenu).UpdateMenuHeader();
             MenuUtil.UpdateUserInventory(this, null);
 
-            obj.SetActive(false);
+            rewardPanel.SetActive(false);
             loading.SetActive(false);
         }).Start(this);
     }
@@ -149,7 +149,7 @@ public class FriendInvite : MonoBehaviour
         BranchLinkProperties linkProperties = new BranchLinkProperties();
         linkProperties.feature = "referralFriend";
 
-        Branch.shareLink(universalObject, linkProperties, SimpleLocalization.I18n.Get("share.intro"), delegate (Dictionary<string, object> url, string error)
+        Branch.shareLink(universalObject, linkProperties, SimpleLocalization.I18n.Get("share.intro"), delegate (Dictionary<string, object> parameters, string error)
         {
             if (error != null)
             {
@@ -157,7 +157,7 @@ public class FriendInvite : MonoBehaviour
             }
             else
             {
-                Debug.Log("Branch.shareLink shared params: " + url);
+                Debug.Log("Branch.shareLink shared params: " + parameters);
             }
         });
     }

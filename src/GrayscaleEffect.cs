@@ -24,9 +24,9 @@ public class GrayscaleEffect : MonoBehaviour
         if (this.forceStart > 0) {
             // The clamp's lower bound is the current amount, so the effect only ever grows towards
             // full gray.
-            float res = Mathf.Clamp((Time.time - this.forceStart) / this.forceDuration, grayscale.effectAmount, 1);
+            float targetAmount = Mathf.Clamp((Time.time - this.forceStart) / this.forceDuration, grayscale.effectAmount, 1);
             grayscale.effectAmount = Mathf.Lerp(grayscale.effectAmount, 
-                                                res, 
+                                                targetAmount, 
                                                 Time.deltaTime * 20f);
         } else {
             int timeleft = Manager.Game().GetTimeLeft();
@@ -36,10 +36,10 @@ public class GrayscaleEffect : MonoBehaviour
             if (timeleft <= GRAYSCALE_START_TIME) {
                 // Target rises from 0 at 10 s left to 1 at 2 s left. Example: 6 s left gives 1 -
                 // 4/8 = 0.5.
-                float res = Mathf.Clamp(1f - (timeleft - 2) / 8f, grayscale.effectAmount, 1);
+                float targetAmount = Mathf.Clamp(1f - (timeleft - 2) / 8f, grayscale.effectAmount, 1);
                 this.grayscale.enabled = true;
                 grayscale.effectAmount= Mathf.Lerp(grayscale.effectAmount, 
-                                                    res, 
+                                                    targetAmount, 
                                                     Time.deltaTime);
             }
         }

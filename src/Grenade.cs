@@ -41,7 +41,7 @@ public abstract class Grenade : MonoBehaviour {
 
     protected abstract bool DisableThrowerCollisions();
 
-    protected virtual bool ShouldDealDamage(Player player) {
+    protected virtual bool ShouldDealDamage(Player target) {
         return true;
     }
 

@@ -13,8 +13,8 @@ public class ImpactGrenade : Grenade {
         return false;
     }
 
-    protected override bool ShouldDealDamage(Player player) {
-        return !player.isLocalPlayer;
+    protected override bool ShouldDealDamage(Player target) {
+        return !target.isLocalPlayer;
     }
 
 }

@@ -25,7 +25,7 @@ public class IngameTutorialManager : MonoBehaviour
 	private bool isTutorialActive;
 	private bool isStageActive;
 	private Stage currentStage;
-	private Coroutine nextStage;
+	private Coroutine nextStageRoutine;
 
 	void Awake()
 	{
@@ -51,8 +51,8 @@ public class IngameTutorialManager : MonoBehaviour
 	{
 		if (isTutorialActive)
 		{
-			if (nextStage != null)
-				StopCoroutine(nextStage);
+			if (nextStageRoutine != null)
+				StopCoroutine(nextStageRoutine);
 			scenes[(byte)currentStage].SetActive(false);
 			isStageActive = false;
 		}
@@ -93,8 +93,8 @@ public class IngameTutorialManager : MonoBehaviour
 
 	public void NextStage(Stage stage)
 	{
-		if (nextStage != null)
-			StopCoroutine(nextStage);
+		if (nextStageRoutine != null)
+			StopCoroutine(nextStageRoutine);
 
 		scenes[(byte)currentStage].SetActive(false);
 
@@ -112,7 +112,7 @@ public class IngameTutorialManager : MonoBehaviour
 		}
 
 		// The first stage shows at once. After a completed stage the next one waits 1 s.
-		nextStage = StartCoroutine(StartNextStage(stage, isStageActive ? STAGE_TRANSITION_TIME : 0.0f));
+		nextStageRoutine = StartCoroutine(StartNextStage(stage, isStageActive ? STAGE_TRANSITION_TIME : 0.0f));
 		isStageActive = false;
 
 		// The stage is saved before it is shown, so a restart resumes at it.

@@ -101,15 +101,15 @@ public class NetworkManager : MonoBehaviour
         foreach (string ext in PlayerPrefs.GetString("EXTENSION_" + primary).Split(','))
         {
             if (ext.Length == 0) continue;
-            string e = ext.Substring(1);
-            if (e.StartsWith("l"))
-                extensions[2] = byte.Parse(e.Substring(1));
-            else if (e.StartsWith("s"))
-                extensions[3] = byte.Parse(e.Substring(1));
+            string extension = ext.Substring(1);
+            if (extension.StartsWith("l"))
+                extensions[2] = byte.Parse(extension.Substring(1));
+            else if (extension.StartsWith("s"))
+                extensions[3] = byte.Parse(extension.Substring(1));
             else
             {
-                byte eByte = byte.Parse(e);
-                extensions[eByte] = eByte;
+                byte slot = byte.Parse(extension);
+                extensions[slot] = slot;
             }
         }
         client.Connect(NetUtil.QuickWrite(w =>
@@ -449,7 +449,7 @@ public class NetworkManager : MonoBehaviour
         byte playerId = 0;
         int currentWeapon = 0;
         float health = 0;
-        byte[] transform = null;
+        byte[] transformData = null;
 
         // Captured now because SYNC_COMPLETED may flip isSyncing before the invoked block runs.
         bool cachedIsSyncing = isSyncing;
@@ -459,7 +459,7 @@ public class NetworkManager : MonoBehaviour
             playerId = r.ReadByte();
             currentWeapon = r.ReadByte();
             health = r.ReadSingle();
-            transform = r.ReadBytes(10);
+            transformData = r.ReadBytes(10);
         });
         UnityThread.Invoke(() =>
         {
@@ -505,7 +505,7 @@ public class NetworkManager : MonoBehaviour
             else
             {
                 // Five half floats, 2 bytes each: x, y, z, body yaw, head yaw.
-                NetUtil.QuickRead(transform, r =>
+                NetUtil.QuickRead(transformData, r =>
                 {
                     Vector3 position = player.gameObject.transform.position;
                     position.x = HalfHelper.Decompress(r.ReadUInt16());

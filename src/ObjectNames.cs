@@ -1,7 +1,7 @@
 using SimpleLocalization;
 public class ObjectNames {
-	public static string Get(string obj) {
+	public static string Get(string id) {
 		// Localized object names are looked up under "object.name." and returned in upper case.
-		return I18n.Get("object.name." + obj).ToUpper();
+		return I18n.Get("object.name." + id).ToUpper();
 	}
 }

@@ -15,11 +15,11 @@ public static class PerformantUI {
     public static void PerformantSetColor(this Graphic graphic, Color color) {
 		if (color != graphic.color) graphic.color = color;
 	}
-	public static void PerformantSetAlpha(this Graphic graphic, float a) {
+	public static void PerformantSetAlpha(this Graphic graphic, float alpha) {
 		Color col = graphic.color;
 		// Only the alpha is compared; the other channels are kept.
-		if (col.a != a) {
-			col.a = a;
+		if (col.a != alpha) {
+			col.a = alpha;
 			graphic.color = col;
 		}
 	}

@@ -62,12 +62,12 @@ public class PlayerShootLogic : PlayerPart
     /// spray for a certain weapon
     /// </summary>
 
-    public bool Raycast(Weapon weapon, out RaycastHit hit, out Player player, bool withSpray, float radiusCast=0f)
+    public bool Raycast(Weapon weapon, out RaycastHit hit, out Player hitPlayer, bool withSpray, float radiusCast=0f)
     {
         // Spray is in pixels and scales with screen width relative to 1920. At 1280 wide with
         // accuracy 30, it is ±20 px, before the player's accuracy multiplier.
         float spray = withSpray ? ((Screen.width/1920f) * weapon.stats.accuracy * this.player.GetAccuracyMultiplier(weapon)) : 0;
-        Vector3 cast = new Vector3(
+        Vector3 screenPoint = new Vector3(
             Screen.width / 2 + UnityEngine.Random.Range(-1f, 1f) * spray,
             Screen.height / 2 + UnityEngine.Random.Range(-1f, 1f) * spray,
             0
@@ -75,31 +75,31 @@ public class PlayerShootLogic : PlayerPart
 
         if(radiusCast == 0f)
         {
-            var res = Physics.Raycast(this.player.mainCamera.ScreenPointToRay(cast),
+            var res = Physics.Raycast(this.player.mainCamera.ScreenPointToRay(screenPoint),
                                                    out hit, weapon.stats.maxRange, ~raycastIgnore);
             // The Player is searched upward from the hit object's root, so hits on level geometry
             // return null.
-            player = res ? hit.transform.root.GetComponentInParent<Player>() : null;
+            hitPlayer = res ? hit.transform.root.GetComponentInParent<Player>() : null;
             return res;
         }
 
         // The sphere cast returns only the first hit that belongs to a player; hits on the level
         // are skipped, not treated as a block.
-        var mIntersections = Physics.SphereCastAll(this.player.mainCamera.ScreenPointToRay(cast), radiusCast, weapon.stats.maxRange, ~raycastIgnore);
+        var intersections = Physics.SphereCastAll(this.player.mainCamera.ScreenPointToRay(screenPoint), radiusCast, weapon.stats.maxRange, ~raycastIgnore);
 
-        foreach(var intersection in mIntersections)
+        foreach(var intersection in intersections)
         {
             var intersectedPlayer = intersection.transform.root.GetComponentInParent<Player>();
             if(intersectedPlayer != null)
             {
                 hit = intersection;
-                player = intersectedPlayer;
+                hitPlayer = intersectedPlayer;
                 return true;
             }
         }
 
         hit = new RaycastHit();
-        player = null;
+        hitPlayer = null;
         return false;
     }
 
@@ -239,11 +239,11 @@ public class PlayerShootLogic : PlayerPart
             weapon.PlayShootSound();
 
             // Find position of muzzle
-            var root = weapon.gameObject.transform.Find(MUZZLE_SPAWN);
+            var muzzle = weapon.gameObject.transform.Find(MUZZLE_SPAWN);
             
             // This throws if the current weapon has no child named Muzzle.
-            Vector3 position = root.position;
-            Quaternion rotation = root.rotation;
+            Vector3 position = muzzle.position;
+            Quaternion rotation = muzzle.rotation;
             if(player.isScoping)
             {
                 // While scoped, effects start below the camera instead of at the hidden muzzle.
@@ -316,30 +316,30 @@ public class PlayerShootLogic : PlayerPart
 
         var point = Vector3.zero;
         var normal = Vector3.zero;
-        bool player = false;
+        bool hitPlayer = false;
         
         NetUtil.QuickRead(data, (BinaryReader r) =>
         {
             NetUtil.ReadVector3(r, ref point);
             NetUtil.ReadVector3(r, ref normal);
-            player = r.ReadBoolean();
+            hitPlayer = r.ReadBoolean();
         });
 
-        this.OnHit(point, normal, player);
+        this.OnHit(point, normal, hitPlayer);
     }
 
 #pragma warning restore
 
-    private void OnHit(Vector3 point, Vector3 normal, bool player)
+    private void OnHit(Vector3 point, Vector3 normal, bool hitPlayer)
     {
         // The local player already played its own hit sound, so the player-hit effect is skipped
         // here.
-        if (player && isLocalPlayer){
+        if (hitPlayer && isLocalPlayer){
 			return; // Do not render hit effect on itself
         }
 
-        GameObject obj = Instantiate(player ? this.playerHitPref : this.objectHitPref, point, Quaternion.identity);
-        Destroy(obj, 2f);
+        GameObject hitEffect = Instantiate(hitPlayer ? this.playerHitPref : this.objectHitPref, point, Quaternion.identity);
+        Destroy(hitEffect, 2f);
     }
 
     /// <summary>

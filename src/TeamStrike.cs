@@ -130,10 +130,10 @@ public class TeamStrike : TeamDeathMatch
 
     private void UpdateUI()
     {
-        Text text = Manager.UI().overlayScreen.round;
-        text.gameObject.SetActive(currentRound > 0);
+        Text roundText = Manager.UI().overlayScreen.round;
+        roundText.gameObject.SetActive(currentRound > 0);
         // maxScore is passed as the round total next to the current round.
-        text.text = I18n.Get("menu.round_index", currentRound, settings.maxScore).ToUpper();
+        roundText.text = I18n.Get("menu.round_index", currentRound, settings.maxScore).ToUpper();
         // The spawn button stays disabled because spawning is driven by HandleRoundStart.
         Manager.UI().spawnScreen.spawn.interactable = false;
         Manager.UI().spawnScreen.spawnText.text = I18n.Get(currentRound == 0 ? "menu.spawn.waiting" : "menu.spawn.spawn");

@@ -56,25 +56,25 @@ namespace SimpleLocalization {
             localizerInstances.Remove(this);
         }
 
-        public void AddText(TextReference text) {
+        public void AddText(TextReference reference) {
             // Only texts containing @ are tracked, because only those hold keys.
-            if (text.text != null && text.text.text.Contains("@")) {
+            if (reference.text != null && reference.text.text.Contains("@")) {
                 TextContainer container = new TextContainer();
                 container.type = TextContainer.Type.TEXT;
-                container.textRef = new WeakReference(text.text);
+                container.textRef = new WeakReference(reference.text);
                 container.unlocalizedTexts = new List<string>();
-                container.unlocalizedTexts.Add(text.text.text);
+                container.unlocalizedTexts.Add(reference.text.text);
                 textContainers.Add(container);
             }
 
             // The original option texts are kept so translations can be redone from the keys after
             // a language change.
-            if (text.dropdown != null && text.dropdown.options.Count > 0) {
+            if (reference.dropdown != null && reference.dropdown.options.Count > 0) {
                 TextContainer container = new TextContainer();
                 container.type = TextContainer.Type.DROPDOWN;
-                container.textRef = new WeakReference(text.dropdown);
+                container.textRef = new WeakReference(reference.dropdown);
                 container.unlocalizedTexts = new List<string>();
-                foreach (Dropdown.OptionData option in text.dropdown.options)
+                foreach (Dropdown.OptionData option in reference.dropdown.options)
                     container.unlocalizedTexts.Add(option.text);
                 textContainers.Add(container);
             }
