@@ -32,7 +32,7 @@ public class YouTubeSpace : MonoBehaviour
             foreach (KeyValuePair<string, JSONNode> entry in _json.AsObject)
             {
                 // One statistics request per video, so grid order follows response arrival.
-                ServerRequest.GetYouTubeStatistics((string)entry.Value).Success(delegate (string resp2)
+                ServerRequest.GetYouTubeStatistics(entry.Value).Success(delegate (string resp2)
                 {
                     JSONNode _entry = JSON.Parse(resp2);
                     GameObject video = Instantiate(videoPrefab, gridParent.transform);
@@ -45,7 +45,7 @@ public class YouTubeSpace : MonoBehaviour
                         _entry["items"].AsArray[0]["snippet"]["channelTitle"],
                         _entry["items"].AsArray[0]["statistics"]["viewCount"],
                         _entry["items"].AsArray[0]["statistics"]["likeCount"]).Replace("\"", string.Empty);
-                    video.name = (string)entry.Value;
+                    video.name = entry.Value;
                     video.SetActive(true);
 
                     // Records the video as seen, keyed by its ID.
