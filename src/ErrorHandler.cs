@@ -12,8 +12,8 @@ public class ErrorHandler : MonoBehaviour
     {
         gameObject.SetActive(true);
 
-        // Code 5 gets the maintenance dialog instead of the generic error text.
-        if(code == 5)
+        // Maintenance gets its own dialog instead of the generic error text.
+        if(code == (int) Api.ServerError.SERVER_MAINTENANCE)
         {
             errorDialog.SetActive(false);
             maintenaceDialog.SetActive(true);
