@@ -183,6 +183,7 @@ public class PlayerUI : PlayerPart
 
         this.healthBar.material.SetFloat("_Progress", player.GetHealth() / player.GetMaxHealth());
 
+        Color crosshairColor = Color.white;
         // Crosshair spread scales with screen width against a 1920 px reference, plus a 20 px
         // base. Example: on a 960 px wide screen with accuracy 40, 0.5 * 40 + 20 = 40 px before
         // the player multiplier.
@@ -194,10 +195,7 @@ public class PlayerUI : PlayerPart
             this.crosshairParts[1].transform.localPosition = new Vector2(crosshairDist, 0);
             this.crosshairParts[2].transform.localPosition = new Vector2(0, -crosshairDist);
             this.crosshairParts[3].transform.localPosition = new Vector2(-crosshairDist, 0);
-        }
 
-        Color crosshairColor = Color.white;
-        if (activeWeapon != null) {
             bool isOutOfRange = false;
             Camera cam = player.mainCamera;
 
